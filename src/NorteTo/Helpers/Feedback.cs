@@ -2,7 +2,7 @@ using System;
 
 namespace NorteTo.Helpers
 {
-	public struct Feedback
+	public class Feedback
 	{
 		/// <summary>
 		/// Bevat de erroren en andere feedbacks
@@ -23,6 +23,10 @@ namespace NorteTo.Helpers
 		public string Text;
 		public int CurrentItem;
 		public int TotalItems;
+
+		public Feedback(Feedback.Actions Action, string Owner, int Percentage, string Text) : this(Action, Owner, Percentage, Text, -1, -1)
+		{
+		}
 
 		/// <summary>
 		/// Feedback object voor elk progress report

@@ -22,7 +22,7 @@ namespace NorteTo.NonUI
             if (shop.db.OpenConnection())
             {
                 Application.Instance.CreateShopDir(name, "Log");
-                // Uses the default log level 2, which logs Write feedback.
+                // Uses the default log level 2, which logs NewSection feedback.
                 FeedbackToLog feedback = new FeedbackToLog(Application.Instance.BasePathShops + "\\" + name + "\\Log");
                 shop.Synchronise(feedback);
                 shop.Serialize();
@@ -170,9 +170,9 @@ namespace NorteTo.NonUI
         void IFeedbackHandler.Update(Feedback feedback)
         {
             if (log == null) return;
-            // Only Write actions reach the log, and only at level 2 or higher. Level 1 records
+            // Only NewSection actions reach the log, and only at level 2 or higher. Level 1 records
             // just the start line.
-            if (feedback.Action == Feedback.Actions.Write)
+            if (feedback.Action == Feedback.Actions.NewSection)
             {
                 if (LogLevel >= 2) log.Write(feedback.Text);
             }

@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
-using NorteTo.Data;
 using MelriNor.Xml;
 using NorteTo.Interfaces;
-using NorteTo.Database;
+using static NorteTo.Objects.Database;
 using NorteTo.Helpers;
 
 namespace NorteTo.Objects

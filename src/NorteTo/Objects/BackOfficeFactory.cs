@@ -1,7 +1,6 @@
 using System;
 using MelriNor.Xml;
 using NorteTo.Interfaces;
-using NorteTo.Data;
 
 namespace NorteTo.Objects
 {

@@ -72,6 +72,7 @@ namespace NorteTo.Objects
 				System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
 				wsdl.Identification = GetIdentification();
 				wsdl.LocalPath = Utils.AddBS(shop.path) + "wsdl";
+				Application.Instance.CreateShopDir(shop.Name, "wsdl");
 			}
 			Node bository = Application.Instance.BackofficeFilters.SelectSingleNode("backoffice");
 			BOSyncIm["articles"] = this.shop.syncsettings.BOSyncArticlesIm;

@@ -11,8 +11,6 @@ using MelriNor;
 using MelriNor.Xml;
 using System.Xml;
 using System.Xml.XPath;
-using CSharpJExcel.Jxl;
-using CSharpJExcel;
 
 namespace NorteTo.Objects {
 	/// <summary>

@@ -245,7 +245,7 @@ namespace NorteTo.UI
                 lblIntermediate.Refresh();
             }
 
-            // A Finished action marks the line that the last Start selected. When nothing is
+            // A Finished action marks the line that the last NewSection selected. When nothing is
             // selected, no line is marked.
             if (feedback.Action == Feedback.Actions.FinishedSuccess) {
                 if (listboxFeedback.SelectedItem != null) {
@@ -261,8 +261,8 @@ namespace NorteTo.UI
                     listboxFeedback.Items[listboxFeedback.SelectedIndex] = str;
                 }
             }
-            else if (feedback.Action == Feedback.Actions.Start) {
-                // Start adds a line and selects it, so the following Finished action appends its
+            else if (feedback.Action == Feedback.Actions.NewSection) {
+                // NewSection adds a line and selects it, so the following Finished action appends its
                 // result to this line.
                 String str = feedback.Text;
                 int iid = listboxFeedback.Items.Add(str);

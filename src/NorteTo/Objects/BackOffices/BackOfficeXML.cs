@@ -4,8 +4,7 @@ using System.Xml;
 using NorteTo;
 using NorteTo.Objects;
 using NorteTo.Helpers;
-using Database;
-using NorteTo.Exceptions;
+using static NorteTo.Objects.Database;
 using NorteTo.Interfaces;
 using MelriNor.Xml;
 

@@ -10,13 +10,9 @@ using System.Drawing;
 using System.IO;
 
 
-using CSharpJExcel.Jxl;
 
-using CSharpJExcel.Jxl.Mapping;
 
-using CSharpJExcel.Jxl.Write;
 
-using NorteTo.Forms.SettingsForms;
 
 
 using NorteTo.Helpers;
@@ -24,7 +20,6 @@ using NorteTo.Objects;
 using MelriNor.Xml;
 using NorveVo.Data;
 
-using BoLink;
 
 
 namespace NorteTo.Objects.Tables {

@@ -52,8 +52,8 @@ namespace NorteTo.Objects.Tables
             if (shop.db.CountRecords("customers", "cboid=?", record.GetText("cboid")) > 0)
             {
                 bUpdate = false;
-                MelriNor.Xml.Database.FieldValueCollection fvcSrc = shop.db.GetRecordFVC("customers", "*", "cboid=?", record.GetText("cboid"));
-                MelriNor.Xml.Database.FieldValueCollection fvcDest = shop.db.XmlNodeToFVC("customers", record);
+                Database.FieldValueCollection fvcSrc = shop.db.GetRecordFVC("customers", "*", "cboid=?", record.GetText("cboid"));
+                Database.FieldValueCollection fvcDest = shop.db.XmlNodeToFVC("customers", record);
 
                 if (!shop.db.CompareFVC(fvcSrc, fvcDest, IDLine))
                 {

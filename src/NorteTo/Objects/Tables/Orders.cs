@@ -88,8 +88,8 @@ namespace NorteTo.Objects.Tables
             if (shop.db.CountRecords("orders", "iid=?", record.GetInt("iid")) > 0)
             {
                 bUpdate = false;
-                MelriNor.Xml.Database.FieldValueCollection fvcSrc = shop.db.GetRecordFVC("orders", "*", "iid=?", record.GetInt("iid"));
-                MelriNor.Xml.Database.FieldValueCollection fvcDest = shop.db.XmlNodeToFVC("orders", record);
+                Database.FieldValueCollection fvcSrc = shop.db.GetRecordFVC("orders", "*", "iid=?", record.GetInt("iid"));
+                Database.FieldValueCollection fvcDest = shop.db.XmlNodeToFVC("orders", record);
 
                 if (!shop.db.CompareFVC(fvcSrc, fvcDest, IDLine))
                 {
