@@ -25,7 +25,8 @@ namespace CSharpJExcel.Jxl
 					while (reader.Read())
 					{
 						var row = new object[reader.FieldCount];
-						reader.GetValues(row);
+						for (int i = 0; i < row.Length; i++)
+							row[i] = reader.GetValue(i);
 						rows.Add(row);
 					}
 					sheets.Add(new Sheet(rows));

@@ -37,7 +37,10 @@ namespace NorteTo.Tests
 			string name = "shop" + (++count) + DateTime.Now.Ticks;
 			Assert.NotNull(DataFolder);
 			Assert.True(Shop.CreateShop(name));
-			return new Shop(name);
+			var shop = new Shop(name);
+			// A failed assertion can leave a connection open; its finalizer must not end the run.
+			GC.SuppressFinalize(shop.db);
+			return shop;
 		}
 
 		public static void CopyFolder(string from, string to)
@@ -47,6 +50,49 @@ namespace NorteTo.Tests
 				File.Copy(file, Path.Combine(to, Path.GetFileName(file)), true);
 			foreach (string dir in Directory.GetDirectories(from))
 				CopyFolder(dir, Path.Combine(to, Path.GetFileName(dir)));
+		}
+	}
+}
+
+namespace NorteTo.Tests
+{
+	public static class BackOfficeShop
+	{
+		/// <summary>
+		/// A shop whose filters.xml and back-office folder come from Data/, with the web half off.
+		/// </summary>
+		public static Shop Create()
+		{
+			Shop shop = TestShop.Create();
+			string data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
+			string shopFolder = shop.path.Replace('\\', '/');
+			File.WriteAllText(shopFolder + "/filters.xml", File.ReadAllText(Path.Combine(data, "filters.xml")).Replace("DATAPATH", shop.path + "\\bo"));
+			TestShop.CopyFolder(Path.Combine(data, "bo"), shopFolder + "/bo");
+			shop.localsettings.DataPath = shop.path + "\\bo";
+			shop.syncsettings.WSSync = false;
+			shop.Serialize();
+			shop.db.OpenConnection();
+			shop.db.QueryScalar("INSERT INTO webgroups (iid, cdesc, iparent) VALUES (1, 'Meubels', 0)");
+			shop.db.QueryScalar("INSERT INTO webgroups (iid, cdesc, iparent) VALUES (2, 'Stoelen', 1)");
+			shop.db.CloseConnection();
+			return shop;
+		}
+
+		/// <summary>
+		/// Runs a sync as the program does, inside an open connection.
+		/// </summary>
+		public static Feedbacks Sync(Shop shop)
+		{
+			var feedback = new Feedbacks();
+			shop.db.OpenConnection();
+			shop.Synchronise(feedback);
+			shop.db.CloseConnection();
+			return feedback;
+		}
+
+		public static string BoFile(Shop shop, string name)
+		{
+			return shop.path.Replace('\\', '/') + "/bo/" + name;
 		}
 	}
 }
