@@ -1,5 +1,5 @@
 // Stand-in part of stubs/OleDb: turns the program's FoxPro SQL into SQLite SQL, and gives SQLite
-// the FoxPro functions it lacks. Character columns ignore trailing blanks (COLLATE RTRIM), as
+// the FoxPro functions it lacks; + joins strings, as in FoxPro, unless a number follows. Character columns ignore trailing blanks (COLLATE RTRIM), as
 // FoxPro's fixed-width fields do.
 using System.Collections.Generic;
 using System.Globalization;
@@ -60,7 +60,7 @@ namespace System.Data.OleDb
 					t = " NOT ";
 				else if (t == "$")
 					t = " MATCH ";
-				else if (t == "+")
+				else if (t == "+" && !Regex.IsMatch(sql.Substring(tokens[i].Index + 1), @"^\s*\d"))
 					t = "||";
 				else if (t.StartsWith("["))
 					t = tableName ? "\"" + t.Substring(1, t.Length - 2) + "\"" : "'" + t.Substring(1, t.Length - 2).Replace("'", "''") + "'";

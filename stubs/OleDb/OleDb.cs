@@ -26,7 +26,8 @@ namespace System.Data.OleDb
 		}
 
 		/// <summary>
-		/// A database file that doesn't exist yet is made from the script beside it (Shop.sql).
+		/// A database file that doesn't exist yet is made from the script beside it (Shop.sql),
+		/// whose statements end with a semicolon at the end of a line.
 		/// </summary>
 		public void Open()
 		{
@@ -39,7 +40,7 @@ namespace System.Data.OleDb
 			sqlite.Open();
 			if (create)
 			{
-				foreach (string statement in File.ReadAllText(script).Split(';'))
+				foreach (string statement in Regex.Split(File.ReadAllText(script), @";\s*$", RegexOptions.Multiline))
 				{
 					if (statement.Trim().Length > 0)
 						new OleDbCommand(statement, this).ExecuteReader().Close();

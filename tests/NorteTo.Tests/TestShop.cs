@@ -15,6 +15,8 @@ namespace NorteTo.Tests
 	public static class TestShop
 	{
 		private static int count;
+		// Shops stay referenced: a collected shop closes its database and writes its settings.
+		private static readonly System.Collections.Generic.List<Shop> shops = new System.Collections.Generic.List<Shop>();
 
 		public static string DataFolder
 		{
@@ -40,6 +42,7 @@ namespace NorteTo.Tests
 			var shop = new Shop(name);
 			// A failed assertion can leave a connection open; its finalizer must not end the run.
 			GC.SuppressFinalize(shop.db);
+			shops.Add(shop);
 			return shop;
 		}
 

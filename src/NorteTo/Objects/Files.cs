@@ -115,7 +115,7 @@ namespace NorteTo.Objects
 				string extra = mextra;
 
 				// Bestaat het bestand al?
-				Database.FieldValueCollection fvc = shop.db.GetRecordFVC("files", "iid,chash", "ctable=? AND cfqfn=? and mextra=?", "files", fqfn.ToLower(), extra);
+				Database.FieldValueCollection fvc = shop.db.GetRecordFVC("files", "iid,chash", "ctable=? AND cfqfn=? and mextra=?", "files", fqfn, extra);
 				// Only a hash change marks an existing row dirty again. It also clears ldeleted
 				// for a file that has come back.
 				if (fvc != null)
@@ -129,7 +129,7 @@ namespace NorteTo.Objects
 					// Nieuw invoegen!
 					fvc = new Database.FieldValueCollection();
 					fvc["iid"] = shop.db.newID("files");
-					fvc["cfqfn"] = fqfn.ToLower();
+					fvc["cfqfn"] = fqfn;
 					fvc["cfilename"] = filename.ToLower();
 					fvc["chash"] = hash;
 					fvc["mextra"] = extra;

@@ -157,10 +157,10 @@ namespace NorteTo.Objects {
 								}
 								string MD5 = Utils.GetFileHash(filename);
 								string fname = f.Name;
-								// Files are keyed by lowercase full path, table and extra info, so
-								// the same file used with different scaling settings is a separate
-								// record.
-								Database.FieldValueCollection currentFVC = shop.db.GetRecordFVC("files", "iid,chash", "cfqfn=? AND ctable=? AND mextra=?", filename.ToLower(), Name, extrainfo);
+								// Files are keyed by full path as written (so it can be opened where
+								// paths are case-sensitive), table and extra info, so the same file
+								// used with different scaling settings is a separate record.
+								Database.FieldValueCollection currentFVC = shop.db.GetRecordFVC("files", "iid,chash", "cfqfn=? AND ctable=? AND mextra=?", filename, Name, extrainfo);
 								if (currentFVC != null) {
 									// Only a changed content hash marks a file dirty again, and
 									// doing so also undeletes it.
@@ -173,7 +173,7 @@ namespace NorteTo.Objects {
 									// insert file
 									currentFVC = new Database.FieldValueCollection();
 									currentFVC["iid"] = shop.db.newID("files");
-									currentFVC["cfqfn"] = filename.ToLower();
+									currentFVC["cfqfn"] = filename;
 									currentFVC["cfilename"] = fname.ToLower();
 									currentFVC["chash"] = MD5;
 									currentFVC["mextra"] = extrainfo;
