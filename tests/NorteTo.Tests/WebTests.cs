@@ -1,5 +1,6 @@
 using System.IO;
 using NorteTo.Helpers;
+using MelriNor.Xml;
 using NorteTo.Objects;
 using Xunit;
 
@@ -55,5 +56,150 @@ namespace NorteTo.Tests
 				Assert.NotEqual("1980-01-01T00:00:00", shop.syncsettings.LastSyncDate);
 			}
 		}
-	}
+	
+
+		private static int Requests(Shop shop, string table)
+		{
+			int n = 0;
+			foreach (string file in Directory.GetFiles(shop.path.Replace('\\', '/') + "/wsdl/deleted", "PostData.*"))
+				if (File.ReadAllText(file).Contains("<" + table + ">")) n++;
+			return n;
+		}
+
+		[Fact]
+		public void UploadsFollowTheTableDefinitionsAndBatchSize()
+		{
+			using (var web = new WebShop())
+			{
+				Shop shop = web.Shop;
+				Directory.CreateDirectory(shop.path.Replace('\\', '/') + "/wsdl/deleted");
+				var defs = new MelriNor.Xml.Document(Application.Instance.xTableDefs.OuterXml);
+				defs.SelectSingleNode("tables/table[@name='articles']").SetAttribute("deletewebrecords", "false");
+				defs.SelectSingleNode("tables/table[@name='articles']/fields/field[@name='cdescshort']").SetAttribute("webexport", "false");
+				defs.SelectSingleNode("tables/table[@name='customers']").SetAttribute("noinsertonwebupdate", "true");
+				defs.Save(shop.path.Replace('\\', '/') + "/tables.xml");
+				web.Place("customers", "<row><cboid>C1</cboid><ccompname>Oud</ccompname><dmodified>1970-01-01T00:00:00</dmodified></row>");
+				shop.syncsettings.BatchSize = 100000;
+				BackOfficeShop.Sync(shop);
+
+				Assert.Equal(1, Requests(shop, "articles"));
+				Assert.Equal(5, web.Received("articles").SelectNodes("articles/row").Count);
+				Assert.Null(web.Received("articles").SelectSingleNode("articles/row/cdescshort"));
+				// noinsertupdate: C1 is updated, C3 is not added
+				Assert.Equal("Jansen B.V.", web.Received("customers").GetText("customers/row[cboid='C1']/ccompname"));
+				Assert.Null(web.Received("customers").SelectSingleNode("customers/row[cboid='C3']"));
+
+				// a deleted article is purged locally but, with deletewebrecords="false", not sent
+				shop.db.OpenConnection();
+				shop.db.QueryScalar("UPDATE articles SET ldeleted=.T., ldirty=.T. WHERE cboid='B300'");
+				shop.db.QueryScalar("UPDATE articles SET ldirty=.T. WHERE cboid<>'B300'");
+				shop.db.CloseConnection();
+				File.Delete(BackOfficeShop.BoFile(shop, "articles.xml"));
+				shop.syncsettings.BatchSize = 1;
+				BackOfficeShop.Sync(shop);
+
+				// without an import file the cluster parent M1 has lost its children and is deleted too
+				shop.db.OpenConnection();
+				Assert.Equal(0, shop.db.CountRecords("articles", "cboid IN ('B300', 'M1')"));
+				shop.db.CloseConnection();
+				Assert.NotNull(web.Received("articles").SelectSingleNode("articles/row[cboid='B300']"));
+				// one request a row: A100, A200 and 500
+				Assert.Equal(1 + 3, Requests(shop, "articles"));
+			}
+		}
+
+		[Fact]
+		public void LargeFilesArriveInPartsAndAreJoined()
+		{
+			using (var web = new WebShop())
+			{
+				var bytes = new byte[700000];
+				new System.Random(7).NextBytes(bytes);
+				File.WriteAllBytes(BackOfficeShop.BoFile(web.Shop, "downloads/catalogus.pdf"), bytes);
+				Directory.CreateDirectory(web.Shop.path.Replace('\\', '/') + "/wsdl/deleted");
+				BackOfficeShop.Sync(web.Shop);
+
+				Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(web.Folder, "files/downloads/catalogus.pdf")));
+				Assert.True(Requests(web.Shop, "files") >= 3);
+				Assert.Empty(Directory.GetFiles(Path.Combine(web.Folder, "parts")));
+			}
+		}
+
+		[Fact]
+		public void AnErrorAnswerMakesTheDownloadFail()
+		{
+			using (var web = new WebShop())
+			{
+				web.Shop.serversettings.Password = "wrong";
+				web.Place("orders", Order);
+				Feedbacks feedback = BackOfficeShop.Sync(web.Shop);
+
+				Assert.Contains("Identificatie onjuist", feedback.Texts(Feedback.Actions.Error));
+				Assert.Contains(Feedback.Actions.FinishedErrors, feedback.All.ConvertAll(f => f.Action));
+				Assert.Equal("1980-01-01T00:00:00", web.Shop.syncsettings.LSD_CustomerDownload);
+				Assert.Equal("1980-01-01T00:00:00", web.Shop.syncsettings.LastSyncDate);
+				web.Shop.db.OpenConnection();
+				Assert.Equal(0, web.Shop.db.CountRecords("orders_shadow"));
+				web.Shop.db.CloseConnection();
+			}
+		}
+
+		[Fact]
+		public void AutoApproveTakesOnlyOrdersThatMatchARuleAndHaveACustomer()
+		{
+			using (var web = new WebShop())
+			{
+				web.Shop.syncsettings.AutoApprove = new MelriNor.Xml.Document("<autoapprove><payment method=\"ideal\" submethod=\"i?g\" status=\"paid\"/><payment method=\"*transfer\" submethod=\"*\" status=\"*\"/></autoapprove>").SelectSingleNode("autoapprove");
+				web.Place("customers", "<row><cboid>W1</cboid><dmodified>2026-12-01T09:00:00</dmodified></row>");
+				web.Place("orders", Order
+					+ Order.Replace("5001", "5002").Replace("<cpaysubmet>ing", "<cpaysubmet>abn")
+					+ Order.Replace("5001", "5003").Replace("<cpaymethod>iDEAL", "<cpaymethod>banktransfer").Replace("<cpaystatus>paid", "<cpaystatus>open")
+					+ Order.Replace("5001", "5004").Replace("<cpaymethod>iDEAL", "<cpaymethod>banktransfer").Replace("W1", "X1"));
+				BackOfficeShop.Sync(web.Shop);
+
+				web.Shop.db.OpenConnection();
+				Assert.Equal(2, web.Shop.db.CountRecords("orders", "iid IN (5001, 5003)"));
+				Assert.Equal(2, web.Shop.db.CountRecords("orders_shadow", "iid IN (5002, 5004) AND EMPTY(cstatus)"));
+				Assert.Equal(1, web.Shop.db.CountRecords("customers", "cboid='W1'"));
+				web.Shop.db.CloseConnection();
+			}
+		}
+	
+		[Fact]
+		public void ArticlesCarryMergedClusterValuesAndDerivedImagesAndFiles()
+		{
+			using (var web = new WebShop())
+			{
+				Shop shop = web.Shop;
+				string images = shop.path.Replace('\\', '/') + "/images";
+				Directory.CreateDirectory(images);
+				using (var bitmap = new System.Drawing.Bitmap(40, 20))
+					bitmap.Save(images + "/stoel.png", System.Drawing.Imaging.ImageFormat.Png);
+				File.WriteAllText(images + "/stoel.txt", "Onderhoud");
+				shop.localsettings.ImagePath = images;
+				var defs = new MelriNor.Xml.Document(Application.Instance.xTableDefs.OuterXml);
+				Node articles = defs.SelectSingleNode("tables/table[@name='articles']");
+				var added = new MelriNor.Xml.Document("<added><field name=\"cimage\" type=\"image\"><imagescale><sourcebasepath>" + images + "</sourcebasepath><destbasepath>images</destbasepath>"
+					+ "<rule><fieldname>mfiles/file</fieldname><prefix>thumbs/</prefix><width>4</width><height>4</height></rule></imagescale></field>"
+					+ "<field name=\"cfile\" type=\"file\"><dirinfo><sourcebasepath>" + images + "</sourcebasepath><destbasepath>docs</destbasepath></dirinfo><fieldname>mfiles/file</fieldname></field>"
+					+ "<clustermerge><merge field=\"cdescshort\" dir=\"childtoparent\"/></clustermerge></added>");
+				foreach (Node field in added.SelectNodes("added/field"))
+					articles.SelectSingleNode("fields").AppendChild(defs.ImportNode(field, true));
+				articles.AppendChild(defs.ImportNode(added.SelectSingleNode("added/clustermerge"), true));
+				defs.Save(shop.path.Replace('\\', '/') + "/tables.xml");
+				BackOfficeShop.Sync(shop);
+
+				MelriNor.Xml.Document received = web.Received("articles");
+				Assert.StartsWith("[LC{BLOCK}][LC{NL}]Stoel", received.GetText("articles/row[cboid='M1']/cdescshort"));
+				var files = new MelriNor.Xml.Document(received.GetText("articles/row[cboid='A100']/mfiles"));
+				Assert.Equal("thumbs/stoel.png", files.GetText("files/file[1]"));
+				Assert.Equal("true", files.GetText("files/file[1]/@exists"));
+				Assert.Equal("docs/stoel.txt", files.GetText("files/file[2]"));
+				using (var thumb = new System.Drawing.Bitmap(Path.Combine(web.Folder, "files/thumbs/stoel.png")))
+					Assert.Equal(4, thumb.Width);
+				Assert.True(File.Exists(Path.Combine(web.Folder, "files/images/stoel.png")));
+				Assert.Equal("Onderhoud", File.ReadAllText(Path.Combine(web.Folder, "files/docs/stoel.txt")));
+			}
+		}
+}
 }

@@ -36,7 +36,7 @@ CREATE TABLE orderlines (iid I, iorderid I, cartboid C(25), cdescshort C(100), m
 	nprice N(12,2), nvat N(12,2), cvatcode C(5), nvatrate N(5,2), dcreated T, dmodified T);
 CREATE TABLE orderlines_shadow (iid I, iorderid I, cartboid C(25), cdescshort C(100), mdesc M, nquantity N(12,3), nunitprice N(12,4), nunitvat N(12,4), ndiscount N(12,2),
 	nprice N(12,2), nvat N(12,2), cvatcode C(5), nvatrate N(5,2));
-CREATE TABLE articles (iid I, cboid C(25), cdescshort C(100), cparentid C(25), lparent L, lautocreat L, dcreated T, dmodified T, ldirty L, ldeleted L, ldirtybo L, limport L, chash C(32));
+CREATE TABLE articles (iid I, cboid C(25), cdescshort C(100), cparentid C(25), lparent L, lautocreat L, cimage C(254), cfile C(254), mfiles M, dcreated T, dmodified T, ldirty L, ldeleted L, ldirtybo L, limport L, chash C(32));
 CREATE TABLE art_webgrp (iid I, cartid C(25), iwebgrp I, ldirty L, ldeleted L, ldirtybo L, limport L, chash C(32));
 CREATE TABLE ext_art_webgrp (iid I, cartid C(25), iwebgrp I, ldirty L, ldeleted L, ldirtybo L, limport L, chash C(32));
 CREATE TABLE props_artxval (iid I, cartid C(25), iprop I, ival I, ldirty L, ldeleted L, ldirtybo L, limport L, chash C(32));
