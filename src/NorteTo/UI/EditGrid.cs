@@ -17,7 +17,7 @@ namespace NorteTo.UI {
     protected int fx = 10, fy = 10;
     protected System.Collections.Generic.List<Control> fields;
     protected string[] Languages;
-    public Shop shop;
+    public NorteTo.Objects.Shop shop;
 
     #region ControlDesigner
 
@@ -41,12 +41,12 @@ namespace NorteTo.UI {
       InitializeComponent();
     }
 
-    public EditGrid(Shop shop)
+    public EditGrid(NorteTo.Objects.Shop shop)
       : this() {
       this.shop = shop;
     }
 
-    public EditGrid(Shop shop, Node def)
+    public EditGrid(NorteTo.Objects.Shop shop, Node def)
       : this(shop) {
       this.TableDef = def;
     }
@@ -366,7 +366,7 @@ namespace NorteTo.UI {
                 lbl.Size = new System.Drawing.Size(lcx * fx, cy * fy);
                 parentControl.Controls.Add(lbl);
 
-                string text = Utils.FilterLanguages(allTexts, lang);
+                string text = NorteTo.Objects.Utils.FilterLanguages(allTexts, lang);
                 string name = fieldname + "_" + lang;
                 // The ctl attribute is what RetrieveData searches for to map a control back to its
                 // layout node, so it must be set before the control is read back.

@@ -15,7 +15,7 @@ namespace NorteTo.UI
 	public class frmTable : Form
 	{
 		#region Vars
-		protected Shop shop;
+		protected NorteTo.Objects.Shop shop;
 		protected Node TableDef;
 		protected NodeList fields;
 		protected string TableName;
@@ -35,7 +35,7 @@ namespace NorteTo.UI
 		public frmTable()
 		{
 			InitializeComponent();
-			this.Icon = new Icon(NorteTo.Objects.Application.Instance.GetType(), "Application.ico");
+			this.Icon = new Icon(NorteTo.Application.Instance.GetType(), "Application.ico");
 		}
 		#endregion
 
@@ -44,7 +44,7 @@ namespace NorteTo.UI
 		/// Loads the definition and the ordered iid list of all non-deleted records matching
 		/// WhereClause; returns false when shop or TableDef is null.
 		/// </summary>
-		public bool InitTable(Shop shop, Node TableDef)
+		public bool InitTable(NorteTo.Objects.Shop shop, Node TableDef)
 		{
 			if (shop == null || TableDef == null)
 			{
@@ -244,7 +244,7 @@ namespace NorteTo.UI
 				string filter = fields[e.ColumnIndex].GetText("@language");
 				if (filter.Length > 0)
 				{
-					e.Value = Utils.FilterLanguages(e.Value.ToString(), filter);
+					e.Value = NorteTo.Objects.Utils.FilterLanguages(e.Value.ToString(), filter);
 				}
 
 				// The row style is set only while painting column 0, so a dirty record turns the

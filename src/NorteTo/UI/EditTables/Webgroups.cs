@@ -25,7 +25,7 @@ namespace NorteTo.UI.EditTables
             }
         }
 
-        Shop shop;
+        NorteTo.Objects.Shop shop;
         public bool Initialized = false;
         TreeNode cmNode; // node on which rightclick was done
 
@@ -33,7 +33,7 @@ namespace NorteTo.UI.EditTables
         List<int> workWgIds;
         // for GetWebgroupTreeIdList()
 
-        public Webgroups(Shop shop)
+        public Webgroups(NorteTo.Objects.Shop shop)
         {
             // Without a table definition for webgroups the form is left unbuilt and Initialized
             // stays false; callers must check Initialized before showing it.
