@@ -85,5 +85,29 @@ namespace NorteTo.Tests
 				if (item.Text == itemText) { item.PerformClick(); return; }
 			throw new ArgumentException(itemText);
 		}
+
+		/// <summary>
+		/// Answers the next file dialog with a file name and its Open button.
+		/// </summary>
+		public static void AnswerFileDialog(string path)
+		{
+			Answer<Form>(form =>
+			{
+				foreach (Control control in form.Controls)
+					if (control.GetType() == typeof(ComboBox) && ((ComboBox)control).DropDownStyle == ComboBoxStyle.DropDown) control.Text = path;
+				foreach (Control control in form.Controls)
+					if (control is Button && control.Text == "Open") ((Button)control).PerformClick();
+			}, typeof(CommonDialog).GetNestedType("DialogForm", BindingFlags.NonPublic));
+		}
+
+		/// <summary>
+		/// Runs a menu handler of a form that builds its menus itself, as a pick from that menu.
+		/// </summary>
+		public static void Pick(object form, string handler, string field = null, object value = null)
+		{
+			var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+			if (field != null) form.GetType().GetField(field, flags).SetValue(form, value);
+			form.GetType().GetMethod(handler, flags).Invoke(form, new object[] { null, EventArgs.Empty });
+		}
 	}
 }

@@ -52,7 +52,7 @@ CREATE TABLE art_couplings (iid I, ldirty L, ldeleted L, ldirtybo L, limport L, 
 CREATE TABLE art_favorites (iid I, ldirty L, ldeleted L, ldirtybo L, limport L, chash C(32));
 CREATE TABLE artgroups (iid I, ldirty L, ldeleted L, ldirtybo L, limport L, chash C(32));
 CREATE TABLE vatcodes (iid I, ldirty L, ldeleted L, ldirtybo L, limport L, chash C(32));
-CREATE TABLE customartgroup (iid I, cboid C(25), cdesc C(100), ldirty L, ldeleted L, ldirtybo L);
+CREATE TABLE customartgroup (iid I, cboid C(25), cdesc C(100), marticles M, ldirty L, ldeleted L, ldirtybo L);
 CREATE TABLE art_clust (ldirty L);
 CREATE TRIGGER art_webgrp_iid AFTER INSERT ON art_webgrp WHEN NEW.iid IN (0, -1) BEGIN UPDATE art_webgrp SET iid = CASE NEW.iid WHEN 0 THEN (SELECT MAX(iid) FROM art_webgrp) + 1 ELSE (SELECT MIN(iid) FROM art_webgrp) - 1 END WHERE rowid = NEW.rowid; END;
 CREATE TRIGGER ext_art_webgrp_iid AFTER INSERT ON ext_art_webgrp WHEN NEW.iid IN (0, -1) BEGIN UPDATE ext_art_webgrp SET iid = CASE NEW.iid WHEN 0 THEN (SELECT MAX(iid) FROM ext_art_webgrp) + 1 ELSE (SELECT MIN(iid) FROM ext_art_webgrp) - 1 END WHERE rowid = NEW.rowid; END;
