@@ -337,6 +337,8 @@ namespace NorteTo.Objects
 
 			this.path = path + @"\" + newName;
 			this.Name = newName;
+			// The database moved with the folder.
+			this.db = new Database("provider=vfpoledb.1;data source=" + this.path + @"\db\Shop.dbc;Exclusive=No;Backgroundfetch=NO;");
 
 			this.Serialize();
 			
