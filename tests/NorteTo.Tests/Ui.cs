@@ -31,14 +31,22 @@ namespace NorteTo.Tests
 			Answer<T>(act, typeof(T));
 		}
 
-		private static void Answer<T>(Action<T> act, Type type) where T : Form
+		/// <summary>
+		/// Runs act on the next form with the given caption to be shown.
+		/// </summary>
+		public static void Answer(string caption, Action<Form> act)
+		{
+			Answer<Form>(act, typeof(Form), caption);
+		}
+
+		private static void Answer<T>(Action<T> act, Type type, string caption = null) where T : Form
 		{
 			var timer = new Timer { Interval = 50 };
 			timer.Tick += (sender, e) =>
 			{
 				foreach (Form form in System.Windows.Forms.Application.OpenForms)
 				{
-					if (type.IsInstanceOfType(form) && form.Visible)
+					if (type.IsInstanceOfType(form) && form.Visible && (caption == null || form.Text == caption))
 					{
 						timer.Stop();
 						act((T)form);
