@@ -127,7 +127,7 @@ namespace NorteTo.UI
 			list.HideSelection = false;
 			list.Location = new Point(12, top);
 			list.Name = name;
-			list.Size = new Size(560, 150);
+			list.Size = new Size(656, 150);
 			list.View = View.Details;
 			return list;
 		}
@@ -166,7 +166,7 @@ namespace NorteTo.UI
 			// BeoordelenProspects
 			// 
 			this.CancelButton = this.btnClose;
-			this.ClientSize = new Size(584, 395);
+			this.ClientSize = new Size(680, 395);
 			this.Controls.AddRange(new Control[] { this.lvProspects, this.lvOrders, this.btnAccept, this.btnReject, this.txtCustomer, this.btnLink, this.btnProcess, this.btnClose });
 			this.Name = "BeoordelenProspects";
 			this.StartPosition = FormStartPosition.CenterParent;

@@ -88,8 +88,8 @@ namespace NorteTo.UI
 		private TextBox AddField(string title, int column, int row)
 		{
 			Label label = new Label();
+			label.AutoSize = true;
 			label.Location = new Point(12 + column * 320, 15 + row * 26);
-			label.Size = new Size(110, 13);
 			label.Text = title;
 			TextBox textBox = new TextBox();
 			textBox.Location = new Point(125 + column * 320, 12 + row * 26);
@@ -148,8 +148,8 @@ namespace NorteTo.UI
 			this.gridAutoApprove.Name = "gridAutoApprove";
 			this.gridAutoApprove.Size = new Size(298, 70);
 			Label lblAutoApprove = new Label();
+			lblAutoApprove.AutoSize = true;
 			lblAutoApprove.Location = new Point(332, 172);
-			lblAutoApprove.Size = new Size(298, 13);
 			lblAutoApprove.Text = "Orders automatisch goedkeuren bij betaling";
 			this.Controls.Add(lblAutoApprove);
 			// 
