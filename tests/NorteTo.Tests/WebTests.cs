@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using NorteTo.Helpers;
 using MelriNor.Xml;
@@ -77,6 +78,9 @@ namespace NorteTo.Tests
 				defs.SelectSingleNode("tables/table[@name='articles']").SetAttribute("deletewebrecords", "false");
 				defs.SelectSingleNode("tables/table[@name='articles']/fields/field[@name='cdescshort']").SetAttribute("webexport", "false");
 				defs.SelectSingleNode("tables/table[@name='customers']").SetAttribute("noinsertonwebupdate", "true");
+				Node props = defs.SelectSingleNode("tables/table[@name='props']");
+				props.SetAttribute("exportmode", "zip");
+				props.AppendChild(defs.ImportNode(new MelriNor.Xml.Document("<export><template>INSERT INTO props (iid, cdesc) VALUES ([iid], '[cdesc]')</template></export>").SelectSingleNode("export"), true));
 				defs.Save(shop.path.Replace('\\', '/') + "/tables.xml");
 				web.Place("customers", "<row><cboid>C1</cboid><ccompname>Oud</ccompname><dmodified>1970-01-01T00:00:00</dmodified></row>");
 				shop.syncsettings.BatchSize = 100000;
@@ -88,6 +92,11 @@ namespace NorteTo.Tests
 				// noinsertupdate: C1 is updated, C3 is not added
 				Assert.Equal("Jansen B.V.", web.Received("customers").GetText("customers/row[cboid='C1']/ccompname"));
 				Assert.Null(web.Received("customers").SelectSingleNode("customers/row[cboid='C3']"));
+				// props as a zipped script of the whole table, not as rows
+				Assert.False(File.Exists(Path.Combine(web.Folder, "props.xml")));
+				using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(Path.Combine(web.Folder, "files/props.sql.txt.zip")))
+				using (var text = new StreamReader(zip.GetInputStream(zip.GetEntry("props.sql.txt"))))
+					Assert.Equal("OPEN TABLE\tprops\nDELETE FROM props\nINSERT INTO props (iid, cdesc) VALUES (1, 'Kleur')\nPACK TABLE\tprops", text.ReadToEnd().Replace("\r", "").Trim());
 
 				// a deleted article is purged locally but, with deletewebrecords="false", not sent
 				shop.db.OpenConnection();
