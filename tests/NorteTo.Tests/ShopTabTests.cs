@@ -62,6 +62,13 @@ namespace NorteTo.Tests
 				Assert.NotEqual("1 Jan 1980, 00:00:00", Ui.Find<Label>(tab, "lblLastSyncDate").Text);
 				Assert.True(Ui.Find<Button>(tab, "Instellingen").Enabled);
 
+				// a second click on Synchroniseren aborts the run
+				var synchronise = Ui.Find<Button>(tab, "btnSynchronise");
+				synchronise.PerformClick();
+				synchronise.PerformClick();
+				Assert.Equal("Bezig met afbreken...", synchronise.Text);
+				WaitFor(() => feedback.Items.Count > 0 && (string)feedback.Items[feedback.Items.Count - 1] == "Synchronisatie afgebroken");
+
 				// Sluiten records the shop and closes the tab, and with it the main window
 				Ui.Find<Button>(tab, "btnClose").PerformClick();
 				Assert.True(main.IsDisposed || !main.Visible);
