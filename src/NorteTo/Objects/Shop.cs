@@ -54,9 +54,7 @@ namespace NorteTo.Objects
 		{
 			this.Name    = name;
 			this.path    = NorteTo.Application.Instance.BasePathShops + @"\" + this.Name;
-			// Opened non-exclusively, so other programs can use the same database at the same
-			// time.
-			this.db      = new Database("provider=vfpoledb.1;data source=" + NorteTo.Application.Instance.BasePathShops + @"\" + this.Name + @"\db\Shop.dbc;Exclusive=No;Backgroundfetch=NO;");
+			this.db      = ShopDatabase();
 
 			// Settings are read before the database check, so they are loaded even when the
 			// version is too low.
@@ -80,6 +78,16 @@ namespace NorteTo.Objects
 			}
 
 			this.GetSyncStatistics();
+		}
+
+		/// <summary>
+		/// The database under db\Shop.dbc in the shop's folder.
+		/// </summary>
+		private Database ShopDatabase()
+		{
+			// Opened non-exclusively, so other programs can use the same database at the same
+			// time.
+			return new Database("provider=vfpoledb.1;data source=" + this.path + @"\db\Shop.dbc;Exclusive=No;Backgroundfetch=NO;");
 		}
 
 		~Shop()
@@ -338,7 +346,7 @@ namespace NorteTo.Objects
 			this.path = path + @"\" + newName;
 			this.Name = newName;
 			// The database moved with the folder.
-			this.db = new Database("provider=vfpoledb.1;data source=" + this.path + @"\db\Shop.dbc;Exclusive=No;Backgroundfetch=NO;");
+			this.db = ShopDatabase();
 
 			this.Serialize();
 			

@@ -160,7 +160,6 @@ namespace NorteTo.UI
 			this.btnLink = NewButton("btnLink", "Koppelen", 286, new EventHandler(this.btnLink_Click));
 			this.btnProcess = NewButton("btnProcess", "Verwerken", 406, new EventHandler(this.btnProcess_Click));
 			this.btnClose = NewButton("btnClose", "Sluiten", 492, null);
-			this.btnClose.DialogResult = DialogResult.Cancel;
 			this.btnClose.Click += delegate { this.Close(); };
 			// 
 			// BeoordelenProspects
