@@ -44,6 +44,19 @@ namespace NorteTo.Tests
 		}
 
 		[Fact]
+		public void CustomersImportSwitchedOffLeavesTheCustomersTableAlone()
+		{
+			Shop shop = BackOfficeShop.Create();
+			shop.syncsettings.BOSyncCustomersIm = false;
+			BackOfficeShop.Sync(shop);
+
+			shop.db.OpenConnection();
+			Assert.Equal(0, shop.db.CountRecords("customers"));
+			Assert.NotEqual(0, shop.db.CountRecords("articles"));
+			shop.db.CloseConnection();
+		}
+
+		[Fact]
 		public void DeleteAfterImportMovesImportedFilesAway()
 		{
 			Shop shop = BackOfficeShop.Create();
@@ -176,7 +189,7 @@ namespace NorteTo.Tests
 			Shop shop = BackOfficeShop.Create();
 			Directory.CreateDirectory(TestShop.DataFolder + "/Scripts");
 			File.WriteAllText(TestShop.DataFolder + "/Scripts/" + shop.Name + ".xml",
-				"<script><shop>" + shop.Name + "</shop><syncsettings>bo, ww</syncsettings><loglevel>2</loglevel></script>");
+				"<script><shop>" + shop.Name + "</shop><syncsettings>bo, bo-importcustomers, ww</syncsettings><loglevel>2</loglevel></script>");
 
 			Assert.Equal(0, Program.Main(new[] { "-script", shop.Name + ".xml" }));
 			Assert.Equal(1, Program.Main(new[] { "-script", "missing.xml" }));

@@ -69,8 +69,11 @@ namespace NorteTo.Tests
 				Assert.Equal("Bezig met afbreken...", synchronise.Text);
 				WaitFor(() => feedback.Items.Count > 0 && (string)feedback.Items[feedback.Items.Count - 1] == "Synchronisatie afgebroken");
 
-				// Sluiten records the shop and closes the tab, and with it the main window
-				Ui.Find<Button>(tab, "btnClose").PerformClick();
+				// Sluiten, focused as a click leaves it, records the shop and closes the only tab,
+				// and with it the main window
+				var close = Ui.Find<Button>(tab, "btnClose");
+				close.Focus();
+				close.PerformClick();
 				Assert.True(main.IsDisposed || !main.Visible);
 				Assert.Equal(web.Shop.Name, Application.Instance.Settings.GetText("settings/laststate/shop"));
 			}

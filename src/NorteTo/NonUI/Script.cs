@@ -18,6 +18,7 @@ namespace NorteTo.NonUI
 		public static void SynchroniseShop(string name)
 		{
 			Shop shop = new Shop(name);
+			shop.NonUI = true;
             // If the connection fails, nothing is done and no log is written.
             if (shop.db.OpenConnection())
             {

@@ -77,6 +77,9 @@ namespace NorteTo.Objects
 			Node bository = Application.Instance.BackofficeFilters.SelectSingleNode("backoffice");
 			BOSyncIm["articles"] = this.shop.syncsettings.BOSyncArticlesIm;
 			BOSyncEx["articles"] = this.shop.syncsettings.BOSyncArticlesEx;
+			BOSyncIm["customers"] = this.shop.syncsettings.BOSyncCustomersIm;
+			BOSyncEx["customers"] = this.shop.syncsettings.BOSyncCustomersEx;
+			BOSyncEx["orders"] = this.shop.syncsettings.BOSyncOrdersEx;
 			WSSyncUp["articles"] = shop.syncsettings.WSSyncArticlesUp;
 			WSSyncUp["webgroups"] = shop.syncsettings.WSSyncWebgroupsUp;
 			WSSyncUp["customerdiscounts"] = shop.syncsettings.WSSyncDiscountsUp;

@@ -13,6 +13,10 @@ namespace NorteTo.UI
 	public class BeoordelenProspects : Form
 	{
 		public bool Initialized;
+		/// <summary>
+		/// Raised after Verwerken, when the shop's statistics are read again.
+		/// </summary>
+		public event EventHandler Processed;
 		private NorteTo.Objects.Shop shop;
 		private ListView lvProspects;
 		private ListView lvOrders;
@@ -109,6 +113,7 @@ namespace NorteTo.UI
 			int ordersAccepted = this.shop.ProcessAcceptedOrders();
 			int ordersRejected = this.shop.ProcessRejectedOrders();
 			this.shop.GetSyncStatistics();
+			if (Processed != null) Processed(this, EventArgs.Empty);
 			FillLists();
 			MessageBox.Show("Debiteuren: " + customersAccepted + " geaccepteerd, " + customersRejected + " afgewezen\n" +
 			                "Orders: " + ordersAccepted + " geaccepteerd, " + ordersRejected + " afgewezen", "Beoordelen");
@@ -136,7 +141,7 @@ namespace NorteTo.UI
 		{
 			Button button = new Button();
 			button.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
-			button.Location = new Point(left, 360);
+			button.Location = new Point(left, 390);
 			button.Name = name;
 			button.Size = new Size(80, 23);
 			button.Text = text;
@@ -145,16 +150,26 @@ namespace NorteTo.UI
 			return button;
 		}
 
+		private Label NewLabel(string text, int left, int top, AnchorStyles anchor)
+		{
+			Label label = new Label();
+			label.Anchor = anchor;
+			label.AutoSize = true;
+			label.Location = new Point(left, top);
+			label.Text = text;
+			return label;
+		}
+
 		private void InitializeComponent()
 		{
 			this.SuspendLayout();
-			this.lvProspects = NewList("lvProspects", 12, "Debiteur", "Bedrijf", "Naam", "Plaats");
-			this.lvOrders = NewList("lvOrders", 180, "Order", "Debiteur", "Datum", "Bedrag", "Betaling");
+			this.lvProspects = NewList("lvProspects", 30, "Debiteur", "Bedrijf", "Naam", "Plaats");
+			this.lvOrders = NewList("lvOrders", 208, "Order", "Debiteur", "Datum", "Bedrag", "Betaling");
 			this.btnAccept = NewButton("btnAccept", "Accepteren", 12, new EventHandler(this.btnAccept_Click));
 			this.btnReject = NewButton("btnReject", "Afwijzen", 98, new EventHandler(this.btnReject_Click));
 			this.txtCustomer = new TextBox();
 			this.txtCustomer.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
-			this.txtCustomer.Location = new Point(190, 362);
+			this.txtCustomer.Location = new Point(190, 392);
 			this.txtCustomer.Name = "txtCustomer";
 			this.txtCustomer.Size = new Size(90, 20);
 			this.btnLink = NewButton("btnLink", "Koppelen", 286, new EventHandler(this.btnLink_Click));
@@ -165,8 +180,11 @@ namespace NorteTo.UI
 			// BeoordelenProspects
 			// 
 			this.CancelButton = this.btnClose;
-			this.ClientSize = new Size(680, 395);
+			this.ClientSize = new Size(680, 425);
 			this.Controls.AddRange(new Control[] { this.lvProspects, this.lvOrders, this.btnAccept, this.btnReject, this.txtCustomer, this.btnLink, this.btnProcess, this.btnClose });
+			this.Controls.Add(NewLabel("Prospects", 12, 12, AnchorStyles.Top | AnchorStyles.Left));
+			this.Controls.Add(NewLabel("Orders", 12, 190, AnchorStyles.Top | AnchorStyles.Left));
+			this.Controls.Add(NewLabel("Debiteurnummer", 187, 372, AnchorStyles.Bottom | AnchorStyles.Left));
 			this.Name = "BeoordelenProspects";
 			this.StartPosition = FormStartPosition.CenterParent;
 			this.Text = "Beoordelen orders/prospects";

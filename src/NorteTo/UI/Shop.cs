@@ -457,6 +457,8 @@ namespace NorteTo.UI
             // Initialized is false when the prospect feature is disabled for this shop.
             if (dialog.Initialized) {
                 dialog.Icon = new System.Drawing.Icon(dialog.GetType(), "Application.ico");
+                // The counters show what the review leaves pending.
+                dialog.Processed += delegate { UpdateSyncInfo(); };
                 dialog.Show();
             } 
             else {
@@ -469,8 +471,9 @@ namespace NorteTo.UI
             dialog.Icon = new System.Drawing.Icon(dialog.GetType(), "Application.ico");
             dialog.ShowDialog();
             // The settings dialog works on the same shop object, so the labels are refreshed after
-            // it closes.
+            // it closes, and the tab header, by which the main window finds an open shop.
             UpdateShopInfo();
+            this.Parent.Text = shop.Name;
         }
 
         /// <summary>
@@ -489,13 +492,19 @@ namespace NorteTo.UI
             }
 
             // The control must sit directly in a TabPage inside a TabControl, otherwise these
-            // casts throw. Closing the last tab closes the main form.
+            // casts throw. Closing the last tab closes the main form. Focus leaves the page
+            // first: Mono cannot move it off a page that is being removed.
             TabPage page = (TabPage) this.Parent;
             TabControl tabControl = (TabControl) page.Parent;
+            tabControl.Focus();
             tabControl.TabPages.Remove(page);
 
             if (tabControl.TabPages.Count == 0) {
                 Application.Instance.frm.Close();
+            }
+            else {
+                // Mono can leave the tab that takes the removed one's place hidden.
+                tabControl.SelectedTab.Show();
             }
         }
 

@@ -34,8 +34,18 @@ namespace NorteTo.UI
 		#region Constructor
 		public frmTable()
 		{
+			// Mono scales a form as soon as its layout resumes, and a derived form's own
+			// InitializeComponent would scale these controls a second time: layout resumes, and
+			// the form scales once, when it loads.
+			this.SuspendLayout();
 			InitializeComponent();
 			this.Icon = new Icon(NorteTo.Application.Instance.GetType(), "Application.ico");
+		}
+
+		protected override void OnLoad(EventArgs e)
+		{
+			this.ResumeLayout();
+			base.OnLoad(e);
 		}
 		#endregion
 

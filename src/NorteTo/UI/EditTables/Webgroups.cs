@@ -393,6 +393,12 @@ namespace NorteTo.UI.EditTables
             fieldValues["iid"] = id;
 
             MelriNor.Xml.Node tableDef = shop.TableDefs.SelectSingleNode("tables/table[@name='webgroups']");
+            // The definition keeps the values an earlier Bewerken put in it; a new group starts
+            // empty.
+            foreach (MelriNor.Xml.Node field in tableDef.SelectNodes("edit//field"))
+            {
+                field.SetAttribute("value", "");
+            }
             MelriNor.Xml.Node id_node = tableDef.SelectSingleNode("edit//field[@name='iid']");
             if (id_node != null)
             {
