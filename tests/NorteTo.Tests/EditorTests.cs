@@ -160,12 +160,16 @@ namespace NorteTo.Tests
 			Ui.Pick(editor, "Event_Bewerken", "cmNode", meubels);
 			Assert.Equal(1, Count(shop, "webgroups", "iid=1 AND cdesc='Meubelen' AND ldirty"));
 
+			string start = null;
 			Ui.Answer<EditRecord>(dialog =>
 			{
+				start = Ui.Find<TextBox>(dialog, "cdesc_NL").Text;
 				Ui.Find<TextBox>(dialog, "cdesc_NL").Text = "Tafels";
 				dialog.AcceptButton.PerformClick();
 			});
 			Ui.Pick(editor, "Event_SubgroepToevoegen", "cmNode", meubels);
+			// the subgroup starts empty, not with the values of the group edited before
+			Assert.Equal("", start);
 			Assert.Equal(1, Count(shop, "webgroups", "iid=3 AND cdesc='Tafels' AND iparent=1 AND ldirty"));
 
 			int items = -1;

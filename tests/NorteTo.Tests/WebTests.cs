@@ -118,6 +118,21 @@ namespace NorteTo.Tests
 		}
 
 		[Fact]
+		public void AFileInASubFolderOfAForwardSlashDirectoryKeepsItsFolder()
+		{
+			using (var web = new WebShop())
+			{
+				string filters = web.Shop.path.Replace('\\', '/') + "/filters.xml";
+				File.WriteAllText(filters, File.ReadAllText(filters).Replace(web.Shop.path + "\\bo\\downloads", BackOfficeShop.BoFile(web.Shop, "downloads")));
+				Directory.CreateDirectory(BackOfficeShop.BoFile(web.Shop, "downloads/handleidingen"));
+				File.WriteAllText(BackOfficeShop.BoFile(web.Shop, "downloads/handleidingen/nova.txt"), "Nova");
+				BackOfficeShop.Sync(web.Shop);
+
+				Assert.Equal("Nova", File.ReadAllText(Path.Combine(web.Folder, "files/downloads/handleidingen/nova.txt")));
+			}
+		}
+
+		[Fact]
 		public void LargeFilesArriveInPartsAndAreJoined()
 		{
 			using (var web = new WebShop())

@@ -47,8 +47,8 @@ namespace NorteTo.Objects.Tables
                     string extra = data.ValueString["mextra"];
                     string batch = "";
                     int pos;
-                    // Source paths may be stored with forward slashes; they are normalised so the
-                    // prefix match against sourcebasepath works.
+                    // Source paths may be stored with forward slashes; they are normalised, as is
+                    // sourcebasepath below, so the prefix match between them works.
                     qfn = qfn.Replace("/", "\\");
                     string destbasepath = "";
                     MelriNor.Xml.Document extrar;
@@ -78,6 +78,7 @@ namespace NorteTo.Objects.Tables
                     {
                         sourcebp = extrar.GetText(".//dirinfo/sourcebasepath");
                     }
+                    sourcebp = sourcebp.Replace("/", "\\");
                     var relpath = "";
                     // relpath is the folder under the source base path, with forward slashes and a
                     // trailing "/". E.g. base "C:\img" and file "C:\img\shoes\a.jpg" give
