@@ -192,6 +192,29 @@ namespace NorteTo.Tests
 		}
 
 		[Fact]
+		public void FirstWebgroupOfANewShopIsNotTopLevelAndTheEditorOpensAgain()
+		{
+			NorteTo.Objects.Shop shop = TestShop.Create();
+			shop.db.OpenConnection();
+			var editor = new NorteTo.UI.EditTables.Webgroups(shop);
+			editor.Show();
+			Ui.Answer<EditRecord>(dialog =>
+			{
+				Ui.Find<TextBox>(dialog, "cdesc_NL").Text = "Verlichting";
+				dialog.AcceptButton.PerformClick();
+			});
+			Ui.Pick(editor, "Event_SubgroepToevoegen", "cmNode", Ui.Find<TreeView>(editor, "treeView1").Nodes[0]);
+			editor.Close();
+			Assert.Equal(1, Count(shop, "webgroups", "iid<>0 AND cdesc='Verlichting' AND iparent=0"));
+
+			editor = new NorteTo.UI.EditTables.Webgroups(shop);
+			editor.Show();
+			Assert.Equal("Verlichting", Ui.Find<TreeView>(editor, "treeView1").Nodes[0].Nodes[0].Text);
+			editor.Close();
+			shop.db.CloseConnection();
+		}
+
+		[Fact]
 		public void OrderEditorWritesAPickList()
 		{
 			NorteTo.Objects.Shop shop = ShopWithData();

@@ -378,9 +378,10 @@ namespace NorteTo.UI.EditTables
             // add fields for new record
             Database.FieldValueCollection fieldValues = new Database.FieldValueCollection();
 
-            // New id is the current maximum iid plus one; with iids 1..41 this gives 42. Two
-            // editors adding at the same time can get the same id.
-            int id = shop.db.GetValueInt("webgroups", "MAX(iid)", "1=1") + 1;
+            // New id is the current maximum iid plus one; with iids 1..41 this gives 42, on an empty
+            // table (MAX is NULL: -1) 1, as 0 is the parent of top-level groups. Two editors adding
+            // at the same time can get the same id.
+            int id = Math.Max(shop.db.GetValueInt("webgroups", "MAX(iid)", "1=1"), 0) + 1;
 
             DataReader tableDese = this.shop.db.Query("SELECT * FROM webgroups WHERE 0=1");
             foreach (string field in tableDese.FieldName)
