@@ -26,8 +26,8 @@ namespace System.Data.OleDb
 		}
 
 		/// <summary>
-		/// Translates one statement. Parameters are positional: a "?" standing for a table name is
-		/// put into the text and taken out of the values, DATETIME() becomes a value.
+		/// Translates one statement. Parameters are positional and, as with OLE DB, stand for values
+		/// only, never for a table name; DATETIME() becomes a value.
 		/// </summary>
 		public static string Translate(string sql, List<object> values)
 		{
@@ -45,14 +45,8 @@ namespace System.Data.OleDb
 				bool tableName = before == "FROM" || before == "JOIN" || before == "UPDATE" || before == "INTO";
 				if (t == "?")
 				{
-					object value = input[0];
+					values.Add(input[0]);
 					input.RemoveAt(0);
-					if (tableName)
-					{
-						output.Add("\"" + value + "\"");
-						continue;
-					}
-					values.Add(value);
 				}
 				else if (upper == ".T." || upper == ".F.")
 					t = upper == ".T." ? "1" : "0";

@@ -125,6 +125,7 @@ namespace NorteTo.Tests
 			db.QueryScalar("INSERT INTO orderlines (iid,iorderid,cartboid,nquantity,nprice) VALUES (2,1001,'A200',4,10)");
 			db.QueryScalar("INSERT INTO orderlines (iid,iorderid,cartboid,nquantity,nprice) VALUES (3,1002,'B300',1,3)");
 			db.QueryScalar("INSERT INTO orderlines (iid,iorderid,cartboid,nquantity,nprice) VALUES (4,1003,'B300',1,3)");
+			db.QueryScalar("INSERT INTO orderlines (iid,iorderid,cartboid,mdesc) VALUES (5,1003,'','reasoncode:K_DEFECT')");
 			db.CloseConnection();
 
 			BackOfficeShop.Sync(shop);
@@ -145,13 +146,59 @@ namespace NorteTo.Tests
 			doc.Load(xmlExports[0]);
 			Assert.Equal(2, doc.SelectNodes("orders/order").Count);
 			Assert.Equal("2026-03-05T10:11:12", doc.GetText("orders/order[id='1001']/date"));
-			doc.Load(Path.Combine(folder, "retour_1003.xml"));
-			Assert.Equal("B300", doc.GetText("orders/order/lines/line/articleid"));
+			// the line after B300 carries its reason code, which chooses the K file
+			doc.Load(Path.Combine(folder, "retourK_1003.xml"));
+			Assert.Equal(1, doc.SelectNodes("orders/order/lines/line").Count);
+			Assert.Equal("K_DEFECT", doc.GetText("orders/order/lines/line[articleid='B300']/reasoncode"));
 
 			db.OpenConnection();
 			Assert.Equal(0, db.CountRecords("orders", "ldirtybo"));
 			Assert.Equal(0, db.CountRecords("customers", "ldirtybo"));
 			db.CloseConnection();
+		}
+
+		[Fact]
+		public void ExportsClearThePendingFlagsOnlyOfWhatTheyWrote()
+		{
+			Shop shop = BackOfficeShop.Create();
+			string folder = shop.path.Replace('\\', '/');
+			// only the export of return orders is left
+			File.WriteAllText(folder + "/filters.xml", System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(folder + "/filters.xml"),
+				"<export>\\s*<file>orders_out.*?</export>|<export type=\"xml\">.*?</export>", "", System.Text.RegularExpressions.RegexOptions.Singleline));
+			shop = new Shop(shop.Name);
+			Database db = shop.db;
+			db.OpenConnection();
+			db.QueryScalar("INSERT INTO customers (iid,cboid,ldirtybo) VALUES (1,'C1',.T.)");
+			db.QueryScalar("INSERT INTO customers (iid,cboid,ldirtybo) VALUES (2,'C2',.T.)");
+			db.QueryScalar("INSERT INTO orders (iid,ccustboid,cpaymethod,ldirtybo) VALUES (1,'C1','ideal',.T.)");
+			db.QueryScalar("INSERT INTO orders (iid,ccustboid,cpaymethod,ldirtybo) VALUES (2,'C1','return-order',.T.)");
+			// an export broken off after its first record
+			new NorteTo.Objects.Tables.Customers(shop, new Feedbacks { AbortNow = true }).ExportToBackOffice();
+			Assert.Equal(2, db.CountRecords("customers", "ldirtybo"));
+
+			// the other orders wait for an export of their own
+			new NorteTo.Objects.Tables.Orders(shop, new Feedbacks()).ExportToBackOffice();
+			Assert.True(File.Exists(BackOfficeShop.BoFile(shop, "retour_2.xml")));
+			Assert.Equal(1, db.GetValueInt("orders", "iid", "ldirtybo"));
+			db.CloseConnection();
+		}
+
+		[Fact]
+		public void XmlImportAddsALanguageBlockOnceInAddMode()
+		{
+			Shop shop = TestShop.Create();
+			string folder = shop.path.Replace('\\', '/');
+			File.WriteAllText(folder + "/filters.xml", "<backoffice><backofficetype>xml</backofficetype><table name=\"articles\"><import><file>articles.xml</file><recordxpath>/articles/article</recordxpath><filters>"
+				+ "<filter><bofield>code</bofield><shopfield>cboid</shopfield></filter><filter bolangcode=\"NL\"><bofield>nl</bofield><shopfield>cdescshort</shopfield></filter>"
+				+ "<filter bolangcode=\"EN\" mode=\"add\"><bofield>en</bofield><shopfield>cdescshort</shopfield></filter></filters></import></table></backoffice>");
+			File.WriteAllText(folder + "/bo/articles.xml", "<articles><article><code>A1</code><nl>Stoel</nl><en>Chair</en></article></articles>");
+			shop.localsettings.DataPath = shop.path + "\\bo";
+			shop.syncsettings.WSSync = false;
+			BackOfficeShop.Sync(shop);
+
+			shop.db.OpenConnection();
+			Assert.Equal("[LC{BLOCK}][LC{NL}]Stoel[/LC{NL}][LC{EN}]Chair[/LC{EN}][/LC{BLOCK}]", shop.db.GetValueString("articles", "cdescshort", "cboid='A1'"));
+			shop.db.CloseConnection();
 		}
 
 		[Fact]
@@ -163,7 +210,7 @@ namespace NorteTo.Tests
 				+ "<fieldencoding><regex>[^;]*</regex></fieldencoding><filters>"
 				+ "<filter><bofield>0</bofield><shopfield>ccustboid</shopfield></filter><filter><bofield>1</bofield><shopfield>nsubtotal</shopfield></filter>"
 				+ "<filter><bofield>2</bofield><shopfield>dorder</shopfield></filter><filter><bofield>3</bofield><shopfield>ipayordid</shopfield></filter>"
-				+ "<filter><bofield>4</bofield><shopfield>cremarks</shopfield></filter></filters></import></table></backoffice>");
+				+ "<filter bolangfield=\"5\"><bofield>4</bofield><shopfield>cremarks</shopfield></filter></filters></import></table></backoffice>");
 			File.WriteAllText(folder + "/bo/orders.csv", "C1;12,50;20260305;77;\"quoted\"\nC2;;2026-03-06T07:08:09;x;\n");
 			shop.localsettings.DataPath = shop.path + "\\bo";
 			shop.syncsettings.WSSync = false;

@@ -47,7 +47,7 @@ namespace NorteTo.Tests
 		[Fact]
 		public void SyncFlagsTravelThroughTheirString()
 		{
-			var settings = new SyncSettings { BOSync = false, WSSyncFilesUp = false };
+			var settings = new SyncSettings { BOSync = false, WSSyncFilesUp = false, BOSyncArticlesEx = false };
 			string flags = settings.FlagsToString();
 			Assert.StartsWith("~BO, BO-ExportOrders", flags);
 			Assert.EndsWith("~WW-ExportFiles", flags);
@@ -56,10 +56,47 @@ namespace NorteTo.Tests
 			read.StringToFlags(flags);
 			Assert.False(read.BOSync);
 			Assert.False(read.WSSyncFilesUp);
+			Assert.False(read.BOSyncArticlesEx);
 			Assert.True(read.WSSyncOrdersDn);
 			read.StringToFlags(" bo , unknown");
 			Assert.True(read.BOSync);
 			Assert.False(read.WSSyncFilesUp);
+		}
+
+		[Fact]
+		public void CsvMapcharsAndXmlCharacterReferencesKeepTheirCharacters()
+		{
+			var settings = new MelriNor.Xml.Document("<fieldencoding><encloser>\"</encloser><mapchars><mapchar srcvalue=\"\\t\" dstvalue=\"[tab]\"/></mapchars></fieldencoding>").SelectSingleNode("fieldencoding");
+			string csv = Utils.ValueToCSV("a\tb", settings);
+			Assert.Equal("\"a[tab]b\"", csv);
+			Assert.Equal("a\tb", Utils.CSVToValue(csv, settings));
+
+			Assert.Equal("caf&#233; &#128512;", Utils.EncodeNonASCIIXml("caf\u00e9 \U0001F600"));
+		}
+
+		[Fact]
+		public void RemoveAllTakesEveryChildOfALiveList()
+		{
+			var doc = new MelriNor.Xml.Document("<xml><a/><b/><c/><d/></xml>");
+			doc.SelectSingleNode("xml").ChildNodes.RemoveAll();
+			Assert.Equal("<xml></xml>", doc.SelectSingleNode("xml").OuterXml);
+		}
+
+		[Fact]
+		public void ALogWriteThatFailsLeavesTheLogToOtherThreads()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "nortetolog" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			// a folder where the day's file should be: the write fails after the mutex was taken
+			var broken = new NorveVo.Log.DailyLog("broken", dir);
+			Directory.CreateDirectory(broken.fileName.Replace('\\', '/'));
+			broken.Write("lost");
+
+			var log = new NorveVo.Log.DailyLog("good", dir);
+			var other = new System.Threading.Thread(() => log.Write("kept"));
+			other.Start();
+			other.Join();
+			Assert.Contains("kept", File.ReadAllText(log.fileName.Replace('\\', '/')));
 		}
 
 		[Fact]

@@ -93,6 +93,34 @@ namespace NorteTo.Tests
 		}
 
 		[Fact]
+		public void EscapedTextKeepsItsQuotesAndLineBreaksInAQuotedLiteral()
+		{
+			Shop shop = TestShop.Create();
+			shop.db.OpenConnection();
+			shop.db.QueryScalar("INSERT INTO props (iid,cdesc) VALUES (1,'" + Database.Escape("Rood's\r\nBlauw\nGroen") + "')");
+			Assert.Equal("Rood's\r\nBlauw\nGroen", shop.db.GetValueString("props", "cdesc", "iid=1"));
+			shop.db.CloseConnection();
+		}
+
+		[Fact]
+		public void CollectingAShopWithoutSettingsOrADatabaseLeftOpenKeepsTheProgramRunning()
+		{
+			Shop shop = TestShop.Create();
+			System.IO.File.WriteAllText(shop.path.Replace('\\', '/') + "/settings.xml", "<settings/>");
+			Leave(shop);
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			// reached only when no finalizer threw, which would have ended the test run
+			Assert.True(System.IO.File.Exists(shop.path.Replace('\\', '/') + "/settings.xml"));
+		}
+
+		private static void Leave(Shop shop)
+		{
+			new Shop(shop.Name);
+			new Database("provider=vfpoledb.1;data source=" + shop.path + @"\db\Shop.dbc;Exclusive=No;").OpenConnection();
+		}
+
+		[Fact]
 		public void CompareFvcComparesDecimalsByValueAndStringsTrimmed()
 		{
 			var db = new Database();
@@ -113,7 +141,7 @@ namespace NorteTo.Tests
 			db.OpenConnection();
 			db.QueryScalar("INSERT INTO art_webgrp (iid,cartid,iwebgrp,ldirty,ldeleted) VALUES (?,?,?,.T.,.F.)", 0, "A1", 5);
 			db.QueryScalar("INSERT INTO art_webgrp (iid,cartid,iwebgrp,ldirty,ldeleted) VALUES (?,?,?,.T.,.T.)", 0, "A1", 3);
-			// ! as NOT, PADR and trailing blanks, ORDER BY before WHERE, a table name as a parameter
+			// ! as NOT, PADR and trailing blanks, ORDER BY before WHERE
 			Assert.Equal(5, db.GetValueInt("art_webgrp", "iwebgrp", "cartid=PADR(?,25) AND ! ldeleted", "A1"));
 			Assert.Equal(5, db.GetValueInt("art_webgrp", "iwebgrp", "cartid=?", "A1   "));
 			var dr = db.Query("SELECT DISTINCT cartid, iwebgrp FROM art_webgrp ORDER BY iwebgrp WHERE ! ldeleted");
@@ -122,7 +150,7 @@ namespace NorteTo.Tests
 			Assert.False(dr.Read());
 			dr.Close();
 			Assert.Equal(2, db.CountRecords("art_webgrp", "ldirty"));
-			db.QueryScalar("UPDATE ? SET ldirty=.F. WHERE ldeleted=.T.", "art_webgrp");
+			db.QueryScalar("UPDATE art_webgrp SET ldirty=.F. WHERE ldeleted=.T.");
 			Assert.Equal(1, db.CountRecords("art_webgrp", "ldirty"));
 
 			// UPPER(cboid)=PADR(), EMPTY(), ALLTRIM() and ==, DATETIME()
@@ -148,10 +176,10 @@ namespace NorteTo.Tests
 			Assert.Equal("Stoel", dr.ValueString["desc"]);
 			Assert.Equal(2m, dr.ValueDecimal["qty"]);
 			dr.Close();
-			dr = db.Query("SELECT iid FROM ?  WHERE ('o'+CHR(39)+'r' $ LOWER(cboid+cparentid)) AND !ldeleted", "articles");
+			dr = db.Query("SELECT iid FROM articles  WHERE ('o'+CHR(39)+'r' $ LOWER(cboid+cparentid)) AND !ldeleted");
 			Assert.False(dr.Read());
 			dr.Close();
-			dr = db.Query("SELECT iid FROM ?  WHERE ('2a' $ LOWER(cboid+cparentid)) AND !ldeleted", "articles");
+			dr = db.Query("SELECT iid FROM articles  WHERE ('2a' $ LOWER(cboid+cparentid)) AND !ldeleted");
 			Assert.True(dr.Read());
 			Assert.Equal(2, dr.ValueInt[0]);
 			dr.Close();

@@ -23,6 +23,7 @@ namespace NorteTo.Tests
 				web.Place("orders", Order);
 				shop.db.OpenConnection();
 				shop.db.QueryScalar("INSERT INTO boidchange (iid, ctable, cfield, coldvalue, cnewvalue, ldirty) VALUES (1, 'customers', 'cboid', 'P9', 'C9', .T.)");
+				shop.db.QueryScalar("INSERT INTO files (iid, cfqfn, cfilename, ctable, ldirty, ldeleted) VALUES (99, '/weg/r&d.txt', 'r&d.txt', 'files', .T., .T.)");
 				shop.db.CloseConnection();
 
 				Feedbacks feedback = BackOfficeShop.Sync(shop);
@@ -51,6 +52,7 @@ namespace NorteTo.Tests
 				Assert.Equal(30.50m, shop.db.GetRecordFVC("orders", "nsubtotal", "iid=5001")["nsubtotal"]);
 				Assert.Equal(1, shop.db.CountRecords("orderlines", "iorderid=5001"));
 				Assert.Equal(1, shop.db.CountRecords("customers_shadow", "cboid='C9' AND EMPTY(cstatus)"));
+				Assert.False(shop.db.GetValueBool("files", "ldirty", "iid=99"));
 				shop.db.CloseConnection();
 				// the approved order was answered with a del row
 				Assert.Null(web.Received("orders").SelectSingleNode("orders/row"));
@@ -87,6 +89,8 @@ namespace NorteTo.Tests
 				BackOfficeShop.Sync(shop);
 
 				Assert.Equal(1, Requests(shop, "articles"));
+				// one request for the customers: the rows sent are not sent again with the next batch
+				Assert.Equal(1, Requests(shop, "customers"));
 				Assert.Equal(5, web.Received("articles").SelectNodes("articles/row").Count);
 				Assert.Null(web.Received("articles").SelectSingleNode("articles/row/cdescshort"));
 				// noinsertupdate: C1 is updated, C3 is not added
@@ -123,7 +127,8 @@ namespace NorteTo.Tests
 			using (var web = new WebShop())
 			{
 				string filters = web.Shop.path.Replace('\\', '/') + "/filters.xml";
-				File.WriteAllText(filters, File.ReadAllText(filters).Replace(web.Shop.path + "\\bo\\downloads", BackOfficeShop.BoFile(web.Shop, "downloads")));
+				// the folder given with a trailing slash
+				File.WriteAllText(filters, File.ReadAllText(filters).Replace(web.Shop.path + "\\bo\\downloads", BackOfficeShop.BoFile(web.Shop, "downloads/")));
 				Directory.CreateDirectory(BackOfficeShop.BoFile(web.Shop, "downloads/handleidingen"));
 				File.WriteAllText(BackOfficeShop.BoFile(web.Shop, "downloads/handleidingen/nova.txt"), "Nova");
 				BackOfficeShop.Sync(web.Shop);
@@ -169,6 +174,25 @@ namespace NorteTo.Tests
 		}
 
 		[Fact]
+		public void RowsOfABatchThatCouldNotBeQueuedStayDirty()
+		{
+			Shop shop = TestShop.Create();
+			shop.syncsettings.BatchSize = 1;
+			Database db = shop.db;
+			db.OpenConnection();
+			db.QueryScalar("INSERT INTO orders (iid, ccustboid, ldirty) VALUES (7, 'C1', .T.)");
+			db.QueryScalar("INSERT INTO boidchange (iid, ctable, cfield, coldvalue, cnewvalue, ldirty) VALUES (1, 'customers', 'cboid', 'P9', 'C9', .T.)");
+			// the queue folder is missing, so every batch fails
+			var wsdl = new WSDL { LocalPath = Path.Combine(TestShop.DataFolder, "missing") };
+			Assert.False(new NorteTo.Objects.Tables.Orders(shop, new Feedbacks()).UploadModified(wsdl));
+			new NorteTo.Objects.Tables.Customers(shop, new Feedbacks()).UploadBoidchange(wsdl);
+
+			Assert.True(db.GetValueBool("orders", "ldirty", "iid=7"));
+			Assert.True(db.GetValueBool("boidchange", "ldirty", "iid=1"));
+			db.CloseConnection();
+		}
+
+		[Fact]
 		public void AutoApproveTakesOnlyOrdersThatMatchARuleAndHaveACustomer()
 		{
 			using (var web = new WebShop())
@@ -178,12 +202,14 @@ namespace NorteTo.Tests
 				web.Place("orders", Order
 					+ Order.Replace("5001", "5002").Replace("<cpaysubmet>ing", "<cpaysubmet>abn")
 					+ Order.Replace("5001", "5003").Replace("<cpaymethod>iDEAL", "<cpaymethod>banktransfer").Replace("<cpaystatus>paid", "<cpaystatus>open")
-					+ Order.Replace("5001", "5004").Replace("<cpaymethod>iDEAL", "<cpaymethod>banktransfer").Replace("W1", "X1"));
+					+ Order.Replace("5001", "5004").Replace("<cpaymethod>iDEAL", "<cpaymethod>banktransfer").Replace("W1", "X1")
+					+ Order.Replace("5001", "5005").Replace("<cpaymethod>iDEAL", "<cpaymethod>iDEALQR"));
 				BackOfficeShop.Sync(web.Shop);
 
 				web.Shop.db.OpenConnection();
 				Assert.Equal(2, web.Shop.db.CountRecords("orders", "iid IN (5001, 5003)"));
-				Assert.Equal(2, web.Shop.db.CountRecords("orders_shadow", "iid IN (5002, 5004) AND EMPTY(cstatus)"));
+				// a rule matches the whole value, not its start: idealqr is not ideal
+				Assert.Equal(3, web.Shop.db.CountRecords("orders_shadow", "iid IN (5002, 5004, 5005) AND EMPTY(cstatus)"));
 				Assert.Equal(1, web.Shop.db.CountRecords("customers", "cboid='W1'"));
 				web.Shop.db.CloseConnection();
 			}

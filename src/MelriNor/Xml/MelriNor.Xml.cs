@@ -1043,7 +1043,8 @@ namespace MelriNor.Xml
 
 		public void RemoveAll()
 		{
-			for(int i=0; i<nodeList.Count; i++)
+			// Backwards, so a live list such as ChildNodes keeps the nodes still to be removed in place.
+			for(int i=nodeList.Count-1; i>=0; i--)
 			{
 				XmlNode n = nodeList[i];
 				n.ParentNode.RemoveChild(n);
@@ -1202,11 +1203,12 @@ namespace MelriNor.Xml
 
         public static string DecodeValue(string value)
         {
-            value = value.Replace("&amp;", "&");
+            // "&amp;" is replaced last so an ampersand it gives back starts no entity again.
             value = value.Replace("&lt;", "<");
             value = value.Replace("&gt;", ">");
             value = value.Replace("&apos;", "'");
             value = value.Replace("&quot;", "\"");
+            value = value.Replace("&amp;", "&");
             return value;
         }
 

@@ -167,8 +167,8 @@ namespace NorteTo.Helpers
                         break;
                 }
             }
-            // The pattern ran out; input characters past i are not checked here.
-            return true;
+            // The pattern ran out; it matches only when the input ran out too.
+            return i >= input.Length;
         }
         #endregion
 

@@ -23,12 +23,18 @@ namespace NorteTo.NonUI
             if (shop.db.OpenConnection())
             {
                 Application.Instance.CreateShopDir(name, "Log");
-                // Uses the default log level 2, which logs NewSection feedback.
-                FeedbackToLog feedback = new FeedbackToLog(Application.Instance.BasePathShops + "\\" + name + "\\Log");
-                shop.Synchronise(feedback);
-                shop.Serialize();
-                shop.GetSyncStatistics();
-                shop.db.CloseConnection();
+                try
+                {
+                    // Uses the default log level 2, which logs NewSection feedback.
+                    FeedbackToLog feedback = new FeedbackToLog(Application.Instance.BasePathShops + "\\" + name + "\\Log");
+                    shop.Synchronise(feedback);
+                    shop.Serialize();
+                    shop.GetSyncStatistics();
+                }
+                finally
+                {
+                    shop.db.CloseConnection();
+                }
             }
 		}
 
@@ -47,90 +53,100 @@ namespace NorteTo.NonUI
                     shop.NonUI = true;
                     if (shop.db.OpenConnection())
                     {
-                        // When syncsettings is present, every sync option is cleared first. Only
-                        // the comma-separated keywords listed, case-insensitive, are switched back
-                        // on. Unknown keywords are ignored.
-                        if (xn.SelectSingleNode("syncsettings") != null)
+                        try
                         {
-                            shop.syncsettings.BOSync = false;
-                            shop.syncsettings.BOSyncArticlesIm = false;
-                            shop.syncsettings.BOSyncArticlesEx = false;
-                            shop.syncsettings.BOSyncCustomersEx = false;
-                            shop.syncsettings.BOSyncCustomersIm = false;
-                            shop.syncsettings.BOSyncOrdersEx = false;
-                            shop.syncsettings.WSSync = false;
-                            shop.syncsettings.WSSyncArticlesUp = false;
-                            shop.syncsettings.WSSyncCustomersDn = false;
-                            shop.syncsettings.WSSyncCustomersUp = false;
-                            shop.syncsettings.WSSyncDiscountsUp = false;
-                            shop.syncsettings.WSSyncFilesUp = false;
-                            shop.syncsettings.WSSyncOrdersDn = false;
-                            shop.syncsettings.WSSyncOrdersAutoApprove = false;
-                            shop.syncsettings.WSSyncWebgroupsUp = false;
-                            string[] settings = xn.GetText("syncsettings").Split(",".ToCharArray());
-                            foreach (string s in settings)
+                            // When syncsettings is present, every sync option is cleared first. Only
+                            // the comma-separated keywords listed, case-insensitive, are switched back
+                            // on. Unknown keywords are ignored.
+                            if (xn.SelectSingleNode("syncsettings") != null)
                             {
-                                switch (s.Trim().ToLower())
+                                shop.syncsettings.BOSync = false;
+                                shop.syncsettings.BOSyncArticlesIm = false;
+                                shop.syncsettings.BOSyncArticlesEx = false;
+                                shop.syncsettings.BOSyncCustomersEx = false;
+                                shop.syncsettings.BOSyncCustomersIm = false;
+                                shop.syncsettings.BOSyncOrdersEx = false;
+                                shop.syncsettings.WSSync = false;
+                                shop.syncsettings.WSSyncArticlesUp = false;
+                                shop.syncsettings.WSSyncCustomersDn = false;
+                                shop.syncsettings.WSSyncCustomersUp = false;
+                                shop.syncsettings.WSSyncDiscountsUp = false;
+                                shop.syncsettings.WSSyncFilesUp = false;
+                                shop.syncsettings.WSSyncOrdersDn = false;
+                                shop.syncsettings.WSSyncOrdersAutoApprove = false;
+                                shop.syncsettings.WSSyncWebgroupsUp = false;
+                                string[] settings = xn.GetText("syncsettings").Split(",".ToCharArray());
+                                foreach (string s in settings)
                                 {
-                                    case "bo":
-                                        shop.syncsettings.BOSync = true;
-                                        break;
-                                    case "bo-importarticles":
-                                        shop.syncsettings.BOSyncArticlesIm = true;
-                                        break;
-                                    case "bo-exportcustomers":
-                                        shop.syncsettings.BOSyncCustomersEx = true;
-                                        break;
-                                    case "bo-importcustomers":
-                                        shop.syncsettings.BOSyncCustomersIm = true;
-                                        break;
-                                    case "bo-exportorders":
-                                        shop.syncsettings.BOSyncOrdersEx = true;
-                                        break;
-                                    case "ww":
-                                        shop.syncsettings.WSSync = true;
-                                        break;
-                                    case "ww-exportarticles":
-                                        shop.syncsettings.WSSyncArticlesUp = true;
-                                        break;
-                                    case "ww-importcustomers":
-                                        shop.syncsettings.WSSyncCustomersDn = true;
-                                        break;
-                                    case "ww-exportcustomers":
-                                        shop.syncsettings.WSSyncCustomersUp = true;
-                                        break;
-                                    case "ww-exportdiscounts":
-                                        shop.syncsettings.WSSyncDiscountsUp = true;
-                                        break;
-                                    case "ww-exportfiles":
-                                        shop.syncsettings.WSSyncFilesUp = true;
-                                        break;
-                                    case "ww-importorders":
-                                        shop.syncsettings.WSSyncOrdersDn = true;
-                                        break;
-                                    case "ww-autoapproveorders":
-                                        shop.syncsettings.WSSyncOrdersAutoApprove = true;
-                                        break;
-                                    case "ww-exportwebgroups":
-                                        shop.syncsettings.WSSyncWebgroupsUp = true;
-                                        break;
+                                    switch (s.Trim().ToLower())
+                                    {
+                                        case "bo":
+                                            shop.syncsettings.BOSync = true;
+                                            break;
+                                        case "bo-importarticles":
+                                            shop.syncsettings.BOSyncArticlesIm = true;
+                                            break;
+                                        case "bo-exportarticles":
+                                            shop.syncsettings.BOSyncArticlesEx = true;
+                                            break;
+                                        case "bo-exportcustomers":
+                                            shop.syncsettings.BOSyncCustomersEx = true;
+                                            break;
+                                        case "bo-importcustomers":
+                                            shop.syncsettings.BOSyncCustomersIm = true;
+                                            break;
+                                        case "bo-exportorders":
+                                            shop.syncsettings.BOSyncOrdersEx = true;
+                                            break;
+                                        case "ww":
+                                            shop.syncsettings.WSSync = true;
+                                            break;
+                                        case "ww-exportarticles":
+                                            shop.syncsettings.WSSyncArticlesUp = true;
+                                            break;
+                                        case "ww-importcustomers":
+                                            shop.syncsettings.WSSyncCustomersDn = true;
+                                            break;
+                                        case "ww-exportcustomers":
+                                            shop.syncsettings.WSSyncCustomersUp = true;
+                                            break;
+                                        case "ww-exportdiscounts":
+                                            shop.syncsettings.WSSyncDiscountsUp = true;
+                                            break;
+                                        case "ww-exportfiles":
+                                            shop.syncsettings.WSSyncFilesUp = true;
+                                            break;
+                                        case "ww-importorders":
+                                            shop.syncsettings.WSSyncOrdersDn = true;
+                                            break;
+                                        case "ww-autoapproveorders":
+                                            shop.syncsettings.WSSyncOrdersAutoApprove = true;
+                                            break;
+                                        case "ww-exportwebgroups":
+                                            shop.syncsettings.WSSyncWebgroupsUp = true;
+                                            break;
+                                    }
                                 }
                             }
+                            Application.Instance.CreateShopDir(shopname, "Log");
+                            // If loglevel is missing, 2 is used. Level 0 writes no log file at all.
+                            FeedbackToLog feedback = new FeedbackToLog(Application.Instance.BasePathShops + "\\" + shopname + "\\Log", xn.GetInt("loglevel", 2));
+                            shop.Synchronise(feedback);
+                            shop.Serialize();
+                            shop.GetSyncStatistics();
+                            return true;
                         }
-                        Application.Instance.CreateShopDir(shopname, "Log");
-                        // If loglevel is missing, 2 is used. Level 0 writes no log file at all.
-                        FeedbackToLog feedback = new FeedbackToLog(Application.Instance.BasePathShops + "\\" + shopname + "\\Log", xn.GetInt("loglevel", 2));
-                        shop.Synchronise(feedback);
-                        shop.Serialize();
-                        shop.GetSyncStatistics();
-                        shop.db.CloseConnection();
-                        return true;
+                        finally
+                        {
+                            shop.db.CloseConnection();
+                        }
                     }
                 }
                 
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Application.Instance.Log.Write("Script " + name + " failed: " + e.Message);
             }
             // False is also returned when the shop name is empty or the database connection fails.
             return false;

@@ -402,6 +402,8 @@ namespace NorteTo.Objects
 		/// </summary>
 		public void Dispose()
 		{
+			// The parameterless constructor made no collections to dispose.
+			if (this.Value == null) return;
 			this.Value.Dispose();
 			this.ValueString.Dispose();
 			this.ValueInt.Dispose();

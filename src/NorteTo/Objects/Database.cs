@@ -25,9 +25,9 @@ namespace NorteTo.Objects
 
 		~Database()
 		{
-			// The finalizer throws when opens and closes were unbalanced.
+			// Unbalanced opens and closes are reported; throwing here would end the process.
 			if (ConnectionCounter > 0)
-				throw new Exception("Database connection not closed");
+				System.Diagnostics.Trace.WriteLine("Database connection not closed");
 		}
 		
 		public Database(string ConnectionString)
@@ -153,7 +153,7 @@ namespace NorteTo.Objects
 		// geef database record met gewenste velden terug in XML <result> <rec><listprice/><price/></rec></result>
 		public Document EmptyRecordXML(string table)
 		{
-			DataReader dr = Query("SELECT * FROM ? WHERE 0=1", table);
+			DataReader dr = Query("SELECT * FROM " + table + " WHERE 0=1");
 			
 			Document d = new Document("<result/>");
 			Node root = d.SelectSingleNode("result");
@@ -199,7 +199,7 @@ namespace NorteTo.Objects
 			int iID = 1;
 			bool bInsert = true;
 
-			DataReader dr = Query("SELECT key FROM ? WHERE table=?", keytable, table);
+			DataReader dr = Query("SELECT key FROM " + keytable + " WHERE table=?", table);
 			if (HasResults(dr))
 			{
 				dr.Read();
@@ -225,13 +225,13 @@ namespace NorteTo.Objects
 
 			if (bInsert)
 			{
-				dr = Query("INSERT INTO keys (table, key) VALUES (?,?)", table, iID);
+				dr = Query("INSERT INTO " + keytable + " (table, key) VALUES (?,?)", table, iID);
 				if (!dr.IsClosed)
 					dr.Close();
 			}
 			else
 			{
-				dr = Query("UPDATE keys SET key=? WHERE table=?", iID, table);
+				dr = Query("UPDATE " + keytable + " SET key=? WHERE table=?", iID, table);
 				if (!dr.IsClosed)
 					dr.Close();
 			}
@@ -246,7 +246,7 @@ namespace NorteTo.Objects
 			int iID = 0;
 			bool bInsert = true;
 
-			DataReader dr = Query("SELECT key FROM ? WHERE table=?", keytable, key);
+			DataReader dr = Query("SELECT key FROM " + keytable + " WHERE table=?", key);
 			if (HasResults(dr))
 			{
 				dr.Read();
@@ -260,13 +260,13 @@ namespace NorteTo.Objects
 
 			if (bInsert)
 			{
-				dr = Query("INSERT INTO keys (table, key) VALUES (?,?)", key, iID);
+				dr = Query("INSERT INTO " + keytable + " (table, key) VALUES (?,?)", key, iID);
 				if (!dr.IsClosed)
 					dr.Close();
 			}
 			else
 			{
-				dr = Query("UPDATE keys SET key=? WHERE table=?", iID, key);
+				dr = Query("UPDATE " + keytable + " SET key=? WHERE table=?", iID, key);
 				if (!dr.IsClosed)
 					dr.Close();
 			}
@@ -452,7 +452,7 @@ namespace NorteTo.Objects
 		/// </summary>
 		public FieldValueCollection XmlNodeToFVC(string table, Node data)
 		{
-			DataReader dr = Query("SELECT * FROM ? WHERE 0=1", table);
+			DataReader dr = Query("SELECT * FROM " + table + " WHERE 0=1");
 			FieldValueCollection fvc = new FieldValueCollection();
 			Node node;
 
@@ -545,8 +545,8 @@ namespace NorteTo.Objects
 			// Builds expressions for literals in quoted SQL strings. A single quote is split out
 			// as CHR(39), and line breaks as CHR(13)/CHR(10).
 			value = value.Replace("'", "'+CHR(39)+'");
-			value = value.Replace("\r\n", "\"+CHR(13)+CHR(10)+\"");
-			value = value.Replace("\n", "\"+CHR(10)+\"");
+			value = value.Replace("\r\n", "'+CHR(13)+CHR(10)+'");
+			value = value.Replace("\n", "'+CHR(10)+'");
 			return value;
 		}
 

@@ -92,9 +92,9 @@ namespace NorteTo.Objects
 
 		~Shop()
 		{
-			// The finalizer writes settings.xml, so every field used by Serialize must still be
-			// set when it runs.
-			this.Serialize();
+			// The finalizer writes settings.xml only for a shop whose settings were loaded.
+			if (this.syncsettings != null)
+				this.Serialize();
 			this.Dispose();
 		}
 
@@ -439,7 +439,7 @@ namespace NorteTo.Objects
 								}
 
 								if (stored)
-									this.db.Query("UPDATE keys SET key=? WHERE table=?", currentCAN, "customerautonum");
+									this.db.QueryScalar("UPDATE keys SET key=? WHERE table=?", currentCAN, "customerautonum");
 
 								// And register a change!
 								int boidChangeID = this.db.newID("boidchange");

@@ -107,13 +107,12 @@ namespace NorteTo.Objects
         public string FlagsToString()
         {
             string s = "";
-            // BOSyncArticlesEx has no token here or in StringToFlags, so it is never written out
-            // or restored.
             s += (BOSync ? "" : "~") + "BO" + ", ";
             s += (BOSyncOrdersEx ? "" : "~") + "BO-ExportOrders" + ", ";
             s += (BOSyncCustomersEx ? "" : "~") + "BO-ExportCustomers" + ", ";
             s += (BOSyncCustomersIm ? "" : "~") + "BO-ImportCustomers" + ", ";
             s += (BOSyncArticlesIm ? "" : "~") + "BO-ImportArticles" + ", ";
+            s += (BOSyncArticlesEx ? "" : "~") + "BO-ExportArticles" + ", ";
             s += (WSSync ? "" : "~") + "WW" + ", ";
             s += (WSSyncArticlesUp ? "" : "~") + "WW-ExportArticles" + ", ";
             s += (WSSyncCustomersUp ? "" : "~") + "WW-ExportCustomers" + ", ";
@@ -159,6 +158,9 @@ namespace NorteTo.Objects
                         break;
                     case "BO-IMPORTARTICLES":
                         BOSyncArticlesIm = flag;
+                        break;
+                    case "BO-EXPORTARTICLES":
+                        BOSyncArticlesEx = flag;
                         break;
                     case "WW":
                         WSSync = flag;

@@ -204,11 +204,11 @@ namespace NorteTo.Objects {
 		}
 		public virtual bool UploadAll(WSDL wsdl) {
 			this.wsdl = wsdl;
-			return UploadDataset(shop.db.Query("SELECT iid FROM ?", this.Name));
+			return UploadDataset(shop.db.Query("SELECT iid FROM " + this.Name));
 		}
 		public virtual bool UploadModified(WSDL wsdl) {
 			this.wsdl = wsdl;
-			return UploadDataset(shop.db.Query("SELECT iid FROM ? WHERE lDirty=.T.", this.Name));
+			return UploadDataset(shop.db.Query("SELECT iid FROM " + this.Name + " WHERE lDirty=.T."));
 		}
 		public virtual bool UploadZipped(WSDL wsdl) {
 			this.wsdl = wsdl;
@@ -219,7 +219,7 @@ namespace NorteTo.Objects {
 				string header = shop.TableDefs.GetText("tables/table[@name='" + this.Name + "']/export/header", "OPEN TABLE\t" + this.Name + "\r\nDELETE FROM " + this.Name);
 				string template = shop.TableDefs.GetText("tables/table[@name='" + this.Name + "']/export/template");
 				string footer = shop.TableDefs.GetText("tables/table[@name='" + this.Name + "']/export/footer", "PACK TABLE\t" + this.Name);
-				DataReader dr = shop.db.Query("SELECT * FROM ? WHERE ! lDeleted", this.Name);
+				DataReader dr = shop.db.Query("SELECT * FROM " + this.Name + " WHERE ! lDeleted");
 				if (Database.HasResults(dr)) {
 					using (StreamWriter s = new StreamWriter(wsdl.LocalPath + @"\" + this.Name + ".sql.txt")) {
 						s.WriteLine(header);
@@ -243,7 +243,7 @@ namespace NorteTo.Objects {
 				// The plain text file is deleted after zipping, so only the zip remains in the
 				// local path.
 				File.Delete(wsdl.LocalPath + @"\" + this.Name + ".sql.txt");
-				UploadFile(this.Name + ".sql.txt.zip", wsdl);
+				return UploadFile(this.Name + ".sql.txt.zip", wsdl);
 			}
 			return true;
 		}
@@ -251,7 +251,7 @@ namespace NorteTo.Objects {
 		/// <summary>
 		/// Upload a specific file (as filename) from the local path.
 		/// </summary>
-		public void UploadFile(string filename, WSDL wsdl) {
+		public bool UploadFile(string filename, WSDL wsdl) {
 			Objects.Tables.Files filestable = new NorteTo.Objects.Tables.Files(shop, this.fbh);
 			filestable.wsdl = wsdl;
 			FileStream fs = new FileStream(wsdl.LocalPath + @"\" + filename, FileMode.Open, FileAccess.Read);
@@ -261,10 +261,10 @@ namespace NorteTo.Objects {
 			Byte[] DTgiffile = reader.ReadBytes((int)reader.BaseStream.Length);
 			// "__SHOPTABLE__" is passed as the table name, which marks the upload as a table
 			// export rather than a product file.
-			filestable.SendFileData(DTgiffile, filename, "__SHOPTABLE__");
+			int sent = filestable.SendFileData(DTgiffile, filename, "__SHOPTABLE__");
 			reader.Close();
 			fs.Close();
-			filestable.SendBatch();
+			return sent >= 0 && filestable.SendBatch();
 		}
 
 		/// <summary>
@@ -276,7 +276,7 @@ namespace NorteTo.Objects {
 			AddToBatch(data);
 			// Only records that are both deleted and dirty are unflagged here, since clearing the
 			// web table already removes them there.
-			shop.db.QueryScalar("UPDATE ? SET ldirty=.F. WHERE ldeleted=.T.", this.Name);
+			shop.db.QueryScalar("UPDATE " + this.Name + " SET ldirty=.F. WHERE ldeleted=.T.");
 		}
 
 		/// <summary>
@@ -306,11 +306,11 @@ namespace NorteTo.Objects {
 			if (fbh != null && fbh.Abort()) return false;
 			if (SendBatch()) {
 				foreach (int id in ProcessedIDs) {
-					shop.db.QueryScalar("UPDATE ? SET lDirty=.F. WHERE iid=?", this.Name, id);
+					shop.db.QueryScalar("UPDATE " + this.Name + " SET lDirty=.F. WHERE iid=?", id);
 				}
 				// Deleted records are purged only once the delete has reached the web, i.e. their
 				// dirty flag has just been cleared.
-				shop.db.QueryScalar("DELETE FROM ? WHERE ldirty=.F. AND ldeleted=.T.", this.Name);
+				shop.db.QueryScalar("DELETE FROM " + this.Name + " WHERE ldirty=.F. AND ldeleted=.T.");
 				ProcessedIDs.Clear();
 				return true;
 			}
@@ -429,7 +429,7 @@ namespace NorteTo.Objects {
 		/// Sends the current batch to the webserver and returns the response.
 		/// </summary>
 		protected bool SendBatch() {
-			// Returns true when the batch is empty. It doesn't clear Batch; AddToBatch does that.
+			// Returns true when the batch is empty. A sent batch is cleared, whatever the answer.
 			if (fbh != null && fbh.Abort()) return false;
 			if (Batch.Length > 0) {
 				// the response will be the submitted batch with some additional status-info..
@@ -437,6 +437,7 @@ namespace NorteTo.Objects {
 				data += Batch.ToString();
 				data += "</" + Name + ">";
 				string respons = PostData(data);
+				Batch = new StringBuilder();
 				// A failed post is turned into an error document in PostData, so this parse and
 				// the error check handle network failures as well.
 				Document doc = new Document(respons);
@@ -521,7 +522,7 @@ namespace NorteTo.Objects {
 					// Every record is unflagged first so those the import doesn't touch keep
 					// lImport false; SetDeletedFlagsAfterImport relies on that to mark them
 					// deleted.
-					shop.db.QueryScalar("UPDATE ? SET lImport=.F.", Name);
+					shop.db.QueryScalar("UPDATE " + Name + " SET lImport=.F.");
 					FVCCache = new Dictionary<int, Database.FieldValueCollection>();
 					int recs = 0;
 					Database.FieldValueCollection fvc;
@@ -765,7 +766,7 @@ namespace NorteTo.Objects {
 			Database.Close(dr);
 		}
 		protected virtual void SetDeletedFlagsAfterImport() {
-			shop.db.QueryScalar("UPDATE ? SET ldeleted=.T., lDirty=.T. WHERE lImport=.F. AND lDeleted=.F. ", this.Name);
+			shop.db.QueryScalar("UPDATE " + this.Name + " SET ldeleted=.T., lDirty=.T. WHERE lImport=.F. AND lDeleted=.F. ");
 		}
 		protected virtual void UpdateBORecord(Database.FieldValueCollection fvc) {
 			shop.db.Update(this.Name, (int)fvc["iid"], fvc);
@@ -814,8 +815,9 @@ namespace NorteTo.Objects {
 				if (this.bo.InitExport(BOFilters)) {
 					shop.db.OpenConnection();
 					bool anyexported = false;
+					bool complete = true;
 					foreach (Node exportfile in BOFilters.SelectNodes("export")) {
-						DataReader dr = shop.db.Query("SELECT iid FROM ? WHERE ldirtybo=.T.", Name);
+						DataReader dr = shop.db.Query("SELECT iid FROM " + Name + " WHERE ldirtybo=.T.");
 						anyexported = Database.HasResults(dr);
 						if (anyexported && this.bo.StartExport(exportfile)) {
 							int i = 0;
@@ -825,16 +827,17 @@ namespace NorteTo.Objects {
 								i++;
 								if (fbh != null) {
 									fbh.Update(new Helpers.Feedback(Helpers.Feedback.Actions.IntermediateUpdate, "table", -1, this.Name, i, dr.RecordCount));
-									if (fbh.Abort()) break;
+									if (fbh.Abort()) { complete = false; break; }
 								}
 							}
 							bo.CloseExport();
 						}
+						else if (anyexported) complete = false;
 						Database.Close(dr);
 					}
-					// Clears lDirtyBo on every record, including any added after the query ran,
-					// and even after an abort partway through the export.
-					if (anyexported) shop.db.QueryScalar("UPDATE ? SET lDirtyBo=.F.", Name);
+					// Clears lDirtyBo on every record, including any added after the query ran, but
+					// only when every export ran to its end.
+					if (anyexported && complete) shop.db.QueryScalar("UPDATE " + Name + " SET lDirtyBo=.F.");
 					shop.db.CloseConnection();
 				}
 			}

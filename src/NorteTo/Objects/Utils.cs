@@ -86,6 +86,8 @@ namespace NorteTo.Objects
 				// only "\n".
 				if (src == "[crlf]")
 					src = "\r\n";
+				else if (src == "\\t")
+					src = "\t";
 				find += "|(" + Regex.Escape(n.GetText("@dstvalue")) + ")";
 				Replacements.Add(src);
 			}
@@ -175,13 +177,18 @@ namespace NorteTo.Objects
 		public static string EncodeNonASCIIXml(string data)
 		{
 			System.Text.StringBuilder sb = new System.Text.StringBuilder(data.Length);
+			char high = '\0';
 			foreach (char c in data)
 			{
 				int n = c;
 				// Characters below 9 are dropped. Anything from 128 up becomes a decimal character
-				// reference, e.g. 'é' becomes "&#233;".
+				// reference, e.g. 'é' becomes "&#233;"; a surrogate pair becomes one reference.
 				if (n >= 9 && n < 128)
 					sb.Append(c);
+				else if (char.IsHighSurrogate(c))
+					high = c;
+				else if (char.IsLowSurrogate(c))
+					sb.Append("&#" + char.ConvertToUtf32(high, c).ToString() + ";");
 				else if (n >= 9)
 					sb.Append("&#" + n.ToString() + ";");
 			}

@@ -61,6 +61,8 @@ namespace NorteTo.UI {
       set {
         def = value;
         if (def != null) {
+          // The controls of an earlier definition are disposed; Dispose takes each out of Controls.
+          for (int i = Controls.Count - 1; i >= 0; i--) Controls[i].Dispose();
           Controls.Clear();
           CreateForm();
         }
@@ -103,9 +105,10 @@ namespace NorteTo.UI {
       }
       g.Dispose();
 
-      // Fields directly inside the same container get the widest label width of them all, so their
-      // inputs line up, and that label width is added to each field's input width.
-      foreach (Node col in parentNode.SelectNodes(".//*")) {
+      // Fields directly inside the same container, the edit element itself included, get the widest
+      // label width of them all, so their inputs line up, and that label width is added to each
+      // field's input width.
+      foreach (Node col in parentNode.SelectNodes(".|.//*")) {
         int maxLcx = 0;
         NodeList fieldList = col.SelectNodes("field");
         for (int i = 0, fieldCount = fieldList.Count; i < fieldCount; i++) {
@@ -422,6 +425,7 @@ namespace NorteTo.UI {
                     checkbox.Name = name;
                     checkbox.Visible = true;
                     checkbox.Checked = (text == "true") ? true : false;
+                    checkbox.Enabled = enabled;
                     checkbox.Location = new System.Drawing.Point((x + lcx) * fx, y * fy);
                     checkbox.Size = new System.Drawing.Size((cx - lcx) * fx, cy * fy);
                     parentControl.Controls.Add(checkbox);
@@ -612,6 +616,7 @@ namespace NorteTo.UI {
       if (fileDialog.ShowDialog() == DialogResult.OK) {
         textBox.Text = fileDialog.FileName;
       }
+      fileDialog.Dispose();
     }
 
     void BrowseArticles_Click(object sender, EventArgs e) {
@@ -634,6 +639,7 @@ namespace NorteTo.UI {
         if (picker.ShowDialog() == DialogResult.OK) {
           textBox.Text = picker.ArticleBoids;
         }
+        picker.Dispose();
         shop.db.CloseConnection();
       }
     }

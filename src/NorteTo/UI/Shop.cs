@@ -419,15 +419,19 @@ namespace NorteTo.UI
 
             try {
                 shop.db.OpenConnection();
-
-                shop.Synchronise(this);
-                shop.Serialize();
-                shop.GetSyncStatistics();
-
-                shop.db.CloseConnection();
+                try {
+                    shop.Synchronise(this);
+                    shop.Serialize();
+                    shop.GetSyncStatistics();
+                }
+                finally {
+                    shop.db.CloseConnection();
+                }
             }
             catch (Exception Error) {
                 MessageBox.Show("Caught exception in Synchronise Thread:\n" + Error.Message + "\nSource: " + Error.Source + "\nStacktrace:\n" + Error.StackTrace , "Program");
+                // The run ends here too, so the tab can start a new one.
+                UpdateFeedback(new Feedback(Feedback.Actions.Done, "Synchronisatie", 100, "Klaar", 0, 0));
             }
 
         }
@@ -470,6 +474,7 @@ namespace NorteTo.UI
             Instellingen dialog = new Instellingen(this.shop);
             dialog.Icon = new System.Drawing.Icon(dialog.GetType(), "Application.ico");
             dialog.ShowDialog();
+            dialog.Dispose();
             // The settings dialog works on the same shop object, so the labels are refreshed after
             // it closes, and the tab header, by which the main window finds an open shop.
             UpdateShopInfo();
@@ -524,6 +529,7 @@ namespace NorteTo.UI
             else {
                 MessageBox.Show("Artikel functionaliteit is uitgeschakeld.");
             }
+            dialog.Dispose();
             shop.db.CloseConnection();
         }
 
@@ -540,6 +546,7 @@ namespace NorteTo.UI
             else {
                 MessageBox.Show("Artikelgroepering functionaliteit is uitgeschakeld.");
             }
+            dialog.Dispose();
             shop.db.CloseConnection();
         }
 
@@ -552,6 +559,7 @@ namespace NorteTo.UI
             else {
                 MessageBox.Show("Debiteur/prospect functionaliteit is uitgeschakeld.");
             }
+            dialog.Dispose();
             shop.db.CloseConnection();
         }
 
@@ -566,6 +574,7 @@ namespace NorteTo.UI
             else {
                 MessageBox.Show("Order functionaliteit is uitgeschakeld.");
             }
+            dialog.Dispose();
             shop.db.CloseConnection();
         }
 
@@ -581,6 +590,7 @@ namespace NorteTo.UI
             else {
                 MessageBox.Show("Webgroep functionaliteit is uitgeschakeld.");
             }
+            dialog.Dispose();
             shop.db.CloseConnection();
         }
 
@@ -593,6 +603,7 @@ namespace NorteTo.UI
             else {
                 MessageBox.Show("Bestandbeheer functionaliteit is uitgeschakeld.");
             }
+            dialog.Dispose();
             shop.db.CloseConnection();
         }
 
@@ -606,6 +617,7 @@ namespace NorteTo.UI
             else {
                 MessageBox.Show("Eigenschappen beheer is niet actief.");
             }
+            dialog.Dispose();
             shop.db.CloseConnection();
         }
 
@@ -619,6 +631,7 @@ namespace NorteTo.UI
             else {
                 MessageBox.Show("Custom artikelgroepering functionaliteit is uitgeschakeld.");
             }
+            dialog.Dispose();
             shop.db.CloseConnection();
         }
 

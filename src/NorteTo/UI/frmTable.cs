@@ -107,7 +107,7 @@ namespace NorteTo.UI
 				sWhere = " WHERE " + sWhere;
 			}
 
-			DataReader rdr = shop.db.Query("SELECT iid FROM ? " + sWhere + " " + OrderBy, new object[] { TableName });
+			DataReader rdr = shop.db.Query("SELECT iid FROM " + TableName + " " + sWhere + " " + OrderBy);
 			iids = new List<int>();
 			if (NorteTo.Objects.Database.HasResults(rdr))
 			{
@@ -164,11 +164,11 @@ namespace NorteTo.UI
 				sMatcher = " WHERE " + sMatcher;
 			}
 
-			sSQL = "SELECT iid FROM ? " + sMatcher + " " + OrderBy;
+			sSQL = "SELECT iid FROM " + TableName + " " + sMatcher + " " + OrderBy;
 			iids = new List<int>();
 
 			shop.db.OpenConnection();
-			rdr = shop.db.Query(sSQL, new object[] { TableName });
+			rdr = shop.db.Query(sSQL);
 			if (NorteTo.Objects.Database.HasResults(rdr))
 			{
 				while (rdr.Read())
@@ -323,7 +323,7 @@ namespace NorteTo.UI
 		/// </summary>
 		protected virtual void EditRecord(int iid)
 		{
-			Document editedRecord = shop.db.QueryXML("SELECT * FROM ? WHERE iid=?", new object[] { TableName, iid });
+			Document editedRecord = shop.db.QueryXML("SELECT * FROM " + TableName + " WHERE iid=?", iid);
 			Node definition = shop.TableDefs.SelectSingleNode("tables/table[@name='" + TableName + "']");
 			// The definition is cloned because values and multivalue copies are written into it.
 			definition = definition.Clone();
@@ -349,7 +349,7 @@ namespace NorteTo.UI
 						// Each stored value becomes its own copy of the field, numbered by idx and
 						// placed before the original; single-valued paths join all matches with
 						// commas.
-						if (fieldDef.GetBool("@multival"))
+						if (fieldDef != null && fieldDef.GetBool("@multival"))
 						{
 							for (int i=0; i<nodes.Count; i++)
 							{
@@ -553,7 +553,8 @@ namespace NorteTo.UI
 		{
 			LastAddedRecordID = -1;
 			Document newRecord = shop.db.EmptyRecordXML(TableName);
-			Node definition = shop.TableDefs.SelectSingleNode("tables/table[@name='" + TableName + "']");
+			// Cloned, as for EditRecord, so the values entered here stay out of the shared definition.
+			Node definition = shop.TableDefs.SelectSingleNode("tables/table[@name='" + TableName + "']").Clone();
 			NodeList fields = definition.SelectNodes("edit//field");
 			foreach (Node field in fields)
 			{
@@ -620,7 +621,6 @@ window.RetrieveData();
 				ContextMenu menu = GetContextMenu(iid);
 				if (menu != null)
 				{
-					DataGridViewCell cell = tableGrid1.Rows[e.RowIndex].Cells[e.ColumnIndex];
 					Rectangle cellRect = tableGrid1.GetCellDisplayRectangle(e.ColumnIndex, e.RowIndex, false);
 
 					menu.Show(tableGrid1, new Point(e.X + cellRect.Left, e.Y + cellRect.Top));
@@ -637,21 +637,21 @@ window.RetrieveData();
 			if (MessageBox.Show("Tabel opnieuw synchroniseren?\r\n\r\nDit is veilig, hij doet niet langer een ClearShop!",
 				"Bevestig aub", MessageBoxButtons.YesNo) == System.Windows.Forms.DialogResult.Yes)
 			{
-				shop.db.QueryScalar("UPDATE ? SET ldirty=.T.", new object[] { TableName });
+				shop.db.QueryScalar("UPDATE " + TableName + " SET ldirty=.T.");
 
 				switch (TableName)
 				{
 					case "articles":
 						shop.db.QueryScalar("INSERT INTO syncqueue (iid, table, command) VALUES (?, ?, 'clear')", new object[] { shop.db.newID("syncqueue"), "art_clust" });
-						shop.db.QueryScalar("UPDATE ? SET ldirty=.T.", new object[] { "art_clust" });
+						shop.db.QueryScalar("UPDATE art_clust SET ldirty=.T.");
 						break;
 					case "artclusters":
 						shop.db.QueryScalar("INSERT INTO syncqueue (iid, table, command) VALUES (?, ?, 'clear')", new object[] { shop.db.newID("syncqueue"), "art_clust" });
-						shop.db.QueryScalar("UPDATE ? SET ldirty=.T.", new object[] { "art_clust" });
+						shop.db.QueryScalar("UPDATE art_clust SET ldirty=.T.");
 						break;
 					case "webgroups":
 						shop.db.QueryScalar("INSERT INTO syncqueue (iid, table, command) VALUES (?, ?, 'clear')", new object[] { shop.db.newID("syncqueue"), "art_webgrp" });
-						shop.db.QueryScalar("UPDATE ? SET ldirty=.T.", new object[] { "art_webgrp" });
+						shop.db.QueryScalar("UPDATE art_webgrp SET ldirty=.T.");
 						break;
 				}
 			}
@@ -684,7 +684,7 @@ window.RetrieveData();
 		{
 			foreach (DataGridViewRow row in tableGrid1.SelectedRows)
 			{
-				shop.db.QueryScalar("UPDATE ? SET ldirty=.T. WHERE iid=?", new object[] { TableName, iids[row.Index] });
+				shop.db.QueryScalar("UPDATE " + TableName + " SET ldirty=.T. WHERE iid=?", iids[row.Index]);
 			}
 			tableGrid1.Invalidate();
 		}
@@ -714,7 +714,7 @@ window.RetrieveData();
 			{
 				// Deleted records are only flagged, and flagged dirty as well; "AND ! ldeleted"
 				// leaves already deleted records untouched.
-				shop.db.QueryScalar("UPDATE ? SET ldeleted=.T., ldirty=.T. WHERE iid=? AND ! ldeleted", new object[] { TableName, id });
+				shop.db.QueryScalar("UPDATE " + TableName + " SET ldeleted=.T., ldirty=.T. WHERE iid=? AND ! ldeleted", id);
 				iids.Remove(id);
 			}
 			tableGrid1.RowCount = iids.Count;

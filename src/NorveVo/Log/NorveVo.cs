@@ -41,8 +41,8 @@ namespace NorveVo.Log
         public Log(string fileName, int debugMode)
         {
             // A named mutex is shared by every process that logs to the same file name, so
-            // concurrent appends do not interleave.
-            mutex = new Mutex(false, "NorteTo.logfile." + fileName);
+            // concurrent appends do not interleave. A backslash may not stand in its name.
+            mutex = new Mutex(false, "NorteTo.logfile." + fileName.Replace('\\', '/'));
             this.fileName = fileName;
             this.debugMode = debugMode;
         }
@@ -76,21 +76,26 @@ namespace NorveVo.Log
             try
             {
                 // Waits at most one second. On timeout the line is dropped. Any I/O error is
-                // swallowed so logging never throws.
+                // swallowed so logging never throws; the mutex is released all the same.
                 if (mutex.WaitOne(1000, false))
                 {
+                    try
                     {
                         using (StreamWriter sw = new StreamWriter(fileName, true))
                         {
                             // Timestamp format is "yyyy-MM-dd HH:mm:ss.fff:" followed by a tab and
-                            // the text.
-                            sw.WriteLine(DateTime.Now.Year.ToString("d4") + "-" + DateTime.Now.Month.ToString("d2") + "-" + DateTime.Now.Day.ToString("d2") + " " +
-                                DateTime.Now.Hour.ToString("d2") + ":" + DateTime.Now.Minute.ToString("d2") + ":" + DateTime.Now.Second.ToString("d2") + "." + DateTime.Now.Millisecond.ToString("d3") + ":\t" + text);
+                            // the text, all parts taken from one instant.
+                            DateTime now = DateTime.Now;
+                            sw.WriteLine(now.Year.ToString("d4") + "-" + now.Month.ToString("d2") + "-" + now.Day.ToString("d2") + " " +
+                                now.Hour.ToString("d2") + ":" + now.Minute.ToString("d2") + ":" + now.Second.ToString("d2") + "." + now.Millisecond.ToString("d3") + ":\t" + text);
                             sw.Flush();
                             sw.Close();
                         }
                     }
-                    mutex.ReleaseMutex();
+                    finally
+                    {
+                        mutex.ReleaseMutex();
+                    }
                 }
             }
             catch (Exception) { }

@@ -155,8 +155,9 @@ namespace NorteTo.Objects.BackOffices
 					int lf = ni.GetInt("@bolangfield");
 					string lang = ni.GetText("@bolangcode");
 					// A positive @bolangfield takes the language code from that column and
-					// overrides @bolangcode. Column 0 can never be used for this.
-					if (lf > 0)
+					// overrides @bolangcode where the line has that column. Column 0 can never be used
+					// for this.
+					if (lf > 0 && lf < fields.Count)
 						lang = Utils.CSVToValue(fields[lf], fe).Trim().ToUpper();
 					if (lang != "")
 					{

@@ -128,9 +128,8 @@ namespace NorteTo.Objects.BackOffices
                         value = value.Replace(",", ".");
 					int lf = ni.GetInt("@bolangfield");
 					string lang = ni.GetText("@bolangcode");
-					// This indexes the record without a bounds check, so a language column beyond
-					// the row's last cell throws.
-					if (lf > 0)
+					// A language column beyond the row's last cell leaves @bolangcode in force.
+					if (lf > 0 && lf < record.Count)
 						lang = record[lf].Trim().ToUpper();
 					if (lang != "")
 					{

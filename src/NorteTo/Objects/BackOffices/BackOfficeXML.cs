@@ -51,10 +51,11 @@ namespace NorteTo.Objects.BackOffices
 			{
 				impdoc.Load(file);
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
-				// An unparsable file is treated the same as a missing file and gives false, with
-				// no log entry.
+				// An unparsable file gives false, as a missing file does, and says why.
+				if (fbh!=null) fbh.Update(new Feedback(Feedback.Actions.NewSection,"Import",0,"* Import file '" + fi.FullName + "' kan niet worden gelezen",0,0));
+				Application.Instance.Log.Write("Import file '"+fi.FullName+"' can't be loaded: " + e.Message);
 				return false;
 			}
 
@@ -193,11 +194,12 @@ namespace NorteTo.Objects.BackOffices
 						value = Utils.AddLanguageBlock(oldval, value);
 					}
                     // In add mode, non-XML text is concatenated onto the existing value and empty
-                    // values are ignored. XML was already merged above, so it replaces the field.
+                    // values are ignored. XML and language blocks were already merged above, so they
+                    // replace the field.
                     if (ni.GetText("@mode") == "add")
                     {
                         if (value.Length>0)
-                            if (value.StartsWith("<xml>"))
+                            if (value.StartsWith("<xml>") || lang != "")
                                 fvc[shopfield] = value;
                             else
                                fvc[shopfield]=(fvc[shopfield]==null)?value:fvc[shopfield].ToString()+value;

@@ -71,7 +71,7 @@ namespace NorteTo.Objects.Tables {
 			// Soft-deletes articles the back office no longer delivered. Auto-created cluster
 			// parents are skipped because they never come from the back office; their clean-up
 			// happens in _ImportFromBackOffice.
-			shop.db.QueryScalar("UPDATE ? SET ldeleted=.T., lDirty=.T. WHERE lImport=.F. AND lDeleted=.F. AND ! lAutoCreat ", new object[] { Name });
+			shop.db.QueryScalar("UPDATE " + Name + " SET ldeleted=.T., lDirty=.T. WHERE lImport=.F. AND lDeleted=.F. AND ! lAutoCreat ");
 		}
 		protected override int InsertBORecord(Database.FieldValueCollection fvc) {
 			// A record that comes from the back office is by definition not auto-created. This
@@ -658,7 +658,7 @@ namespace NorteTo.Objects.Tables {
 							//http:, //, .\
 							if ((image.IndexOf(':') < 0) && (!image.StartsWith("\\"))) {
 								image = source_path_orig + "\\" + image;
-								image = Regex.Replace(image, @"\\+", @"\");//for double backslashes
+								image = Regex.Replace(image, @"(?!^)\\+", @"\");//for double backslashes
 
 								//change the boolean if the new full path has changed...
 								fileexists = false;

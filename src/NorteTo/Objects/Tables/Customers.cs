@@ -108,10 +108,11 @@ namespace NorteTo.Objects.Tables
                     cXML += "<cboid newid=\"" + MelriNor.Xml.Utils.EncodeValue(drChanges.ValueString["cnewvalue"])+"\">" + MelriNor.Xml.Utils.EncodeValue(drChanges.ValueString["coldvalue"]) + "</cboid>";
                     cXML += "</row>";
 
-                    // A negative result means the batch takes no more rows. Rows not yet added
-                    // stay dirty and are picked up on a later run.
+                    // A negative result means a send failed and its batch was discarded. No row is
+                    // cleared then: all stay dirty and are picked up on a later run.
                     if (AddToBatch(cXML) < 0)
                     {
+                        ProcessedIDs.Clear();
                         break;
                     }
                 }

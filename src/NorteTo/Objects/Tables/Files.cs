@@ -21,8 +21,8 @@ namespace NorteTo.Objects.Tables
         }
 
         /// <summary>
-        /// Returns false when a batch or file send fails; dirty flags are cleared only for IDs
-        /// processed before the failure and only if SendBatch succeeds.
+        /// Returns false when a batch or file send fails; dirty flags are cleared only when every
+        /// send succeeded.
         /// </summary>
         public override bool UploadModified(WSDL wsdl)
         {
@@ -78,7 +78,7 @@ namespace NorteTo.Objects.Tables
                     {
                         sourcebp = extrar.GetText(".//dirinfo/sourcebasepath");
                     }
-                    sourcebp = sourcebp.Replace("/", "\\");
+                    sourcebp = sourcebp.Replace("/", "\\").TrimEnd('\\');
                     var relpath = "";
                     // relpath is the folder under the source base path, with forward slashes and a
                     // trailing "/". E.g. base "C:\img" and file "C:\img\shoes\a.jpg" give
@@ -119,7 +119,7 @@ namespace NorteTo.Objects.Tables
                     if (deleted)
                     {
                         batch = "<row action=\"del\">";
-                        batch += "<filename>" + filename + "</filename>";
+                        batch += "<filename>" + MelriNor.Xml.Utils.EncodeValue(filename) + "</filename>";
                         batch += "</row>";
                         // The ID is recorded before AddToBatch so it is cleared along with the
                         // batch it belongs to.
@@ -205,12 +205,12 @@ namespace NorteTo.Objects.Tables
                                                 Application.Instance.Log.Write("Failure resizing image [" + qfn + "], error: " + e.Message);
                                             }
                                         }
+                                        br.Close();
+                                        fs.Close();
                                         if (imageFile == null)
                                         {
                                             break;
                                         }
-                                        br.Close();
-                                        fs.Close();
                                         // set outputfilename
                                         // the rule prefix
                                         string prefix;
@@ -244,6 +244,11 @@ namespace NorteTo.Objects.Tables
                                             break;
                                         }
                                     }
+                                }
+                                // A failed send of a scaled image leaves the file dirty.
+                                if (!rv)
+                                {
+                                    break;
                                 }
                             }
                             if (fileseq)
@@ -282,7 +287,9 @@ namespace NorteTo.Objects.Tables
                         MessageBox.Show("Caught exception sending file '" + qfn + "'\n" + e.Message + "\nSource: " + e.Source + "\nStacktrace:\n" + e.StackTrace);
                     }
                 }
-                if (SendBatch())
+                // After a failed send no flags are cleared: the rows of the failed batch were
+                // discarded with it.
+                if (rv && SendBatch())
                 {
                     foreach (int id in ProcessedIDs)
                     {

@@ -17,8 +17,8 @@ namespace NorteTo.Objects.Tables
         } 
         
         /// <summary>
-        /// Adds one row per dirty order to a batch and sends it. Returns false if the batch filled
-        /// up or the send failed. lDirty is cleared only for the ids that were actually sent.
+        /// Adds one row per dirty order to a batch and sends it. Returns false if a send failed;
+        /// lDirty is then cleared for none of them.
         /// </summary>
         public override bool UploadModified(WSDL wsdl)
         {
@@ -39,10 +39,11 @@ namespace NorteTo.Objects.Tables
                     cXML += "<iid>" + MelriNor.Xml.Utils.EncodeValue(drOrders.ValueString["iid"]) + "</iid>";
                     cXML += "</row>";
 
-                    // Orders left out of a full batch keep lDirty set and are retried on the next
-                    // run.
+                    // A failed send discards its batch: all orders keep lDirty set and are retried
+                    // on the next run.
                     if (AddToBatch(cXML) < 0)
                     {
+                        ProcessedIDs.Clear();
                         b = false;
                         break;
                     }
@@ -130,6 +131,8 @@ namespace NorteTo.Objects.Tables
                 this.shop.db.OpenConnection();
 
                 bool bExports = false;
+                bool bRetourExports = false;
+                bool bFailed = false;
 
                 foreach (Node nExp in BOFilters.SelectNodes("export"))
                 {
@@ -142,7 +145,7 @@ namespace NorteTo.Objects.Tables
                         DataReader drRetour = shop.db.Query("SELECT * FROM orders WHERE ldirtybo=.T. AND cpaymethod = [return-order]");
                         if (Database.HasResults(drRetour))
                         {
-                            bExports = true;
+                            bRetourExports = true;
                     
                             if (nExp.GetAttribute("type") == "xml")
                             {
@@ -390,15 +393,23 @@ namespace NorteTo.Objects.Tables
                                 }
                                 bo.CloseExport();
                             }
+                            else
+                            {
+                                bFailed = true;
+                            }
                         }
                         Database.Close(drOrders);
                     }
                 }
-                // The lDirtyBo flags are cleared only when at least one export found pending
-                // orders.
-                if (bExports)
+                // The lDirtyBo flags of return and other orders are each cleared only when an
+                // export of their kind found them, and no export failed to start.
+                if (bExports && !bFailed)
                 {
-                    this.shop.db.QueryScalar("UPDATE orders SET lDirtyBo=.F.");
+                    this.shop.db.QueryScalar("UPDATE orders SET lDirtyBo=.F. WHERE cpaymethod != ?", "return-order");
+                }
+                if (bRetourExports)
+                {
+                    this.shop.db.QueryScalar("UPDATE orders SET lDirtyBo=.F. WHERE cpaymethod = ?", "return-order");
                 }
 
                 this.shop.db.CloseConnection();
@@ -556,6 +567,18 @@ namespace NorteTo.Objects.Tables
                         Node nLine = null;
                         while (drLines.Read())
                         {
+
+                            // A line without article whose text is a reason code or remarks is the
+                            // second part of the line before it.
+                            string part = drLines.ValueString["cdescshort"];
+                            try
+                            {
+                                part = drLines.ValueString["mdesc"];
+                            }
+                            catch (System.Exception)
+                            {
+                            }
+                            bDiscountIsPart = part.StartsWith("reasoncode:") || part.StartsWith("remarks:");
 
                             /* Als dit het tweede deel van voorgaande regel betreft, haal dan het reason- 
                              * en remarkcode eruit, en plak deze aan de vorige regel */

@@ -81,6 +81,7 @@ namespace NorteTo.UI.EditTables
             artclfrm.Icon = new global::System.Drawing.Icon(artclfrm.GetType(), "Application.ico");
             artclfrm.ShowInTaskbar = false;
             artclfrm.ShowDialog();
+            artclfrm.Dispose();
 
             this.shop.db.CloseConnection();
         }

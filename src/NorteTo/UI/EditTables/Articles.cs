@@ -71,6 +71,7 @@ namespace NorteTo.UI.EditTables
             artclfrm.Icon = new global::System.Drawing.Icon(artclfrm.GetType(), "Application.ico");
             artclfrm.ShowInTaskbar = false;
             artclfrm.ShowDialog();
+            artclfrm.Dispose();
 
             this.shop.db.CloseConnection();
 
@@ -116,6 +117,8 @@ namespace NorteTo.UI.EditTables
                         foreach (DataGridViewRow dr in this.tableGrid1.SelectedRows)
                         {
                             int id = this.iids[dr.Index];
+                            // The parent itself, when selected, stays the parent.
+                            if (id == iid) continue;
                             // Children point to the parent by cboid, not by iid, and are marked
                             // dirty for sync.
                             this.shop.db.QueryScalar("UPDATE articles SET ldirty=.T.,lparent=.F.,cparentid=? WHERE iid=?", boid, id);
@@ -240,19 +243,23 @@ namespace NorteTo.UI.EditTables
             {
                 // Skips the "prop_" prefix (5 characters) to get the property iid.
                 int id = Misc.StringToInt(nd.GetText("@name").Substring(5));
-                string val = nd.GetText("@value");
-                if (val.Length > 0)
+                // Several values of one property are shown joined by ", "; each gets its own link.
+                foreach (string part in nd.GetText("@value").Split(new string[] { ", " }, StringSplitOptions.None))
                 {
-                    // Values match case-insensitively on the description; an unknown text creates
-                    // a new value record.
-                    int propvalid = this.shop.db.GetValueInt("props_val","iid","! ldeleted AND LOWER(cdesc)=?",val.ToLower());
-					if (propvalid <= 0)
-					{
-                        propvalid = this.shop.db.newID("props_val");
-                        this.shop.db.QueryScalar("INSERT INTO props_val (iid,cdesc,ldirty) VALUES(?,?,.T.)", propvalid, val);
+                    string val = part.Trim();
+                    if (val.Length > 0)
+                    {
+                        // Values match case-insensitively on the description; an unknown text creates
+                        // a new value record.
+                        int propvalid = this.shop.db.GetValueInt("props_val","iid","! ldeleted AND LOWER(cdesc)=?",val.ToLower());
+						if (propvalid <= 0)
+						{
+                            propvalid = this.shop.db.newID("props_val");
+                            this.shop.db.QueryScalar("INSERT INTO props_val (iid,cdesc,ldirty) VALUES(?,?,.T.)", propvalid, val);
+						}
+						this.shop.db.QueryScalar("INSERT INTO props_artxval (cartid,iprop,ival,ldirty) VALUES(?,?,?,.T.)", fvc["cboid"], id, propvalid);
 					}
-					this.shop.db.QueryScalar("INSERT INTO props_artxval (cartid,iprop,ival,ldirty) VALUES(?,?,?,.T.)", fvc["cboid"], id, propvalid);
-				}
+                }
 			}
 			this.shop.db.CloseConnection();
 

@@ -143,7 +143,8 @@ namespace NorteTo.UI.EditTables
             if (wg == null) { return; }
 
             MelriNor.Xml.Document rec = shop.db.QueryXML("SELECT * FROM webgroups WHERE iid=?", wg.id);
-            MelriNor.Xml.Node tableDef = shop.TableDefs.SelectSingleNode("tables/table[@name='webgroups']");
+            // The definition is cloned because values and multivalue copies are written into it.
+            MelriNor.Xml.Node tableDef = shop.TableDefs.SelectSingleNode("tables/table[@name='webgroups']").Clone();
             MelriNor.Xml.NodeList fields = tableDef.SelectNodes("edit//field");
             foreach (MelriNor.Xml.Node n in fields)
             {
@@ -250,7 +251,15 @@ namespace NorteTo.UI.EditTables
                         string xmldata = dirty.InnerText;
                         if (xmldata.Length > 0)
                         {
-                            MelriNor.Xml.Document dbxml = new MelriNor.Xml.Document(xmldata);
+                            MelriNor.Xml.Document dbxml;
+                            try
+                            {
+                                dbxml = new MelriNor.Xml.Document(xmldata);
+                            }
+                            catch (Exception)
+                            { // old text that is no xml, as tolerated when loading
+                                dbxml = new MelriNor.Xml.Document("<xml/>");
+                            }
                             dbxml.SelectNodes(xmltag).RemoveAll(); // selectnodes used because compatibility with .net 1.1
                             xmldata = dbxml.OuterXml;
                         }
@@ -281,7 +290,15 @@ namespace NorteTo.UI.EditTables
                             {
                                 string xmldata = dirty.InnerText;
                                 if (xmldata.Length == 0) { xmldata = "<xml></xml>"; }
-                                MelriNor.Xml.Document dbxml = new MelriNor.Xml.Document(xmldata);
+                                MelriNor.Xml.Document dbxml;
+                                try
+                                {
+                                    dbxml = new MelriNor.Xml.Document(xmldata);
+                                }
+                                catch (Exception)
+                                { // old text that is no xml, as tolerated when loading
+                                    dbxml = new MelriNor.Xml.Document("<xml/>");
+                                }
                                 MelriNor.Xml.Node tmp = dbxml.SelectSingleNode(xmltag);
                                 // Multi-value entries always append a new tag. Single-value
                                 // entries reuse the existing tag and create it only when it is
@@ -462,6 +479,7 @@ namespace NorteTo.UI.EditTables
                     shop.db.Insert("webgroups", fieldValues);
                 }
             }
+            tableDese.Close();
         }
 
         void Event_ArticlesInWebgroup(object sender, EventArgs e)
@@ -603,7 +621,7 @@ namespace NorteTo.UI.EditTables
                 // A 'clear' command for art_webgrp is queued first, and then every link is
                 // flagged, so the shop rebuilds all links from scratch.
                 shop.db.QueryScalar("INSERT INTO syncqueue (iid, table, command) VALUES (?, ?, 'clear')", shop.db.newID("syncqueue"), "art_webgrp");
-                shop.db.QueryScalar("UPDATE ? SET ldirty=.T.", "art_webgrp");
+                shop.db.QueryScalar("UPDATE art_webgrp SET ldirty=.T.");
             }
         }
 
@@ -611,7 +629,7 @@ namespace NorteTo.UI.EditTables
         {
             if (MessageBox.Show("Synchroniseer tabel volledig opnieuw?\r\n\r\nDit is veilig, hij doet niet langer een ClearShop!", "Bevestig aub", MessageBoxButtons.YesNo) == DialogResult.Yes)
             {
-                shop.db.QueryScalar("UPDATE ? SET ldirty=.T.", "webgroups");
+                shop.db.QueryScalar("UPDATE webgroups SET ldirty=.T.");
             }
         }
 
@@ -627,7 +645,7 @@ namespace NorteTo.UI.EditTables
                 foreach (TreeNode tn in workNodes)
                 {
                     WgItem wgi = (WgItem)tn.Tag;
-                    shop.db.QueryScalar("UPDATE ? SET ldirty=.T. WHERE iid=?", "webgroups", wgi.id);
+                    shop.db.QueryScalar("UPDATE webgroups SET ldirty=.T. WHERE iid=?", wgi.id);
                 }
             }
         }

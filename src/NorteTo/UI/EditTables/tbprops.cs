@@ -78,6 +78,7 @@ namespace NorteTo.UI.EditTables
             {
                 MessageBox.Show("Eigenschappen beheer is niet actief.");
             }
+            pv.Dispose();
             this.shop.db.CloseConnection();
         }
 
@@ -125,6 +126,7 @@ namespace NorteTo.UI.EditTables
                 {
                     MessageBox.Show("Eigenschappen beheer is niet actief.");
                 }
+                pv.Dispose();
                 this.shop.db.CloseConnection();
             }
         }
