@@ -68,6 +68,62 @@ namespace NorteTo.Tests
 			shop.db.CloseConnection();
 		}
 
+		[Fact]
+		public void EditorLaysOutFieldsWithoutPagesAndKeepsEachRecordsOwnValues()
+		{
+			NorteTo.Objects.Shop shop = BackOfficeShop.Create();
+			var defs = new Document(Application.Instance.xTableDefs.OuterXml);
+			// fields straight in the edit element, a readonly checkbox, and two fields inside the
+			// xml of mstatus, of which the fields section names one
+			Node edit = defs.SelectSingleNode("tables/table[@name='customers']/edit");
+			edit.RemoveAll();
+			foreach (Node field in new Document("<edit><field name=\"cboid\"/><field name=\"ccompname\" width=\"40\"/><field name=\"mstatus/credit/limit\"/>"
+				+ "<field name=\"mstatus/credit/days\"/><field name=\"lshowvat\" type=\"checkbox\" readonly=\"true\"/></edit>").SelectNodes("edit/field"))
+				edit.AppendChild(defs.ImportNode(field, true));
+			defs.SelectSingleNode("tables/table[@name='customers']/fields").AppendChild(defs.ImportNode(new Document("<field name=\"mstatus/credit/limit\" title=\"Limiet\"/>").Root, true));
+			defs.Save(shop.path.Replace('\\', '/') + "/tables.xml");
+			shop = new NorteTo.Objects.Shop(shop.Name);
+			BackOfficeShop.Sync(shop);
+			shop.db.OpenConnection();
+			shop.db.QueryScalar("UPDATE customers SET mstatus='' WHERE cboid='C1'");
+			var editor = new frmTable();
+			Assert.True(editor.InitTable(shop, Def(shop, "customers")));
+			editor.Show();
+			var grid = Ui.Find<DataGridView>(editor, "tableGrid1");
+
+			Ui.Answer<EditRecord>(dialog =>
+			{
+				Ui.Find<TextBox>(dialog, "cboid_NL").Text = "C8";
+				Ui.Find<TextBox>(dialog, "mstatus/credit/limit_NL").Text = "700";
+				dialog.AcceptButton.PerformClick();
+			});
+			Ui.Click(editor, "Nieuw record");
+			bool enabled = true;
+			int width = 0;
+			string limit = null;
+			Ui.Answer<EditRecord>(dialog =>
+			{
+				enabled = Ui.Find<CheckBox>(dialog, "lshowvat_NL").Enabled;
+				width = Ui.Find<TextBox>(dialog, "ccompname_NL").Width;
+				limit = Ui.Find<TextBox>(dialog, "mstatus/credit/limit_NL").Text;
+				dialog.CancelButton.PerformClick();
+			});
+			Ui.DoubleClickRow(grid, 0);
+			Assert.False(enabled);
+			Assert.Equal(400, width);
+			// C1 has no limit of its own: it does not show the one typed for the new record
+			Assert.Equal("", limit);
+			Ui.Answer<EditRecord>(dialog =>
+			{
+				limit = Ui.Find<TextBox>(dialog, "mstatus/credit/limit_NL").Text;
+				dialog.CancelButton.PerformClick();
+			});
+			Ui.DoubleClickRow(grid, 1);
+			Assert.Equal("1000", limit);
+			editor.Close();
+			shop.db.CloseConnection();
+		}
+
 		private static Node Def(NorteTo.Objects.Shop shop, string table)
 		{
 			return shop.TableDefs.SelectSingleNode("tables/table[@name='" + table + "']");
@@ -104,6 +160,16 @@ namespace NorteTo.Tests
 			Assert.Equal(1, Count(shop, "props_artxval", "cartid='B300' AND iprop=? AND ival=? AND iid>0", kleur, groen));
 			Assert.Equal(0, Count(shop, "props_artxval", "cartid='B300' AND ival<>?", groen));
 
+			// two values of one property, shown joined, are saved as the two they are
+			int blauw = shop.db.GetValueInt("props_val", "iid", "cdesc='Blauw'");
+			shop.db.QueryScalar("INSERT INTO props_artxval (iid,cartid,iprop,ival) VALUES (0,'A100',?,?)", kleur, blauw);
+			Ui.Find<TextBox>(editor, "txtFilter").Text = "a100";
+			Ui.Answer<EditRecord>(dialog => dialog.AcceptButton.PerformClick());
+			Ui.DoubleClickRow(grid, 0);
+			Assert.Equal(2, Count(shop, "props_artxval", "cartid='A100' AND iprop=? AND ival IN (?, ?)", kleur, blauw, shop.db.GetValueInt("props_val", "iid", "cdesc='Rood'")));
+			Assert.Equal(2, Count(shop, "props_artxval", "cartid='A100'"));
+			Ui.Find<TextBox>(editor, "txtFilter").Text = "tafel";
+
 			// grouping through GetParentBOID
 			Ui.Answer<GetParentBOID>(dialog =>
 			{
@@ -137,6 +203,27 @@ namespace NorteTo.Tests
 			Assert.Equal(1, Count(shop, "articles", "cboid='500' AND cparentid='G1' AND ldirty"));
 			Assert.Equal(1, Count(shop, "articles", "cboid='B300' AND cparentid=''"));
 			parents.Close();
+
+			// grouping a selection that holds the new parent itself
+			editor = new NorteTo.UI.EditTables.Articles { WhereClause = "!lparent" };
+			Assert.True(editor.InitTable(shop, Def(shop, "articles")));
+			editor.Show();
+			Ui.Answer<GetParentBOID>(dialog =>
+			{
+				Ui.Find<ComboBox>(dialog, "cboParent").Text = "A100";
+				dialog.AcceptButton.PerformClick();
+			});
+			Ui.AnswerMessageBox(DialogResult.OK);
+			Ui.Find<DataGridView>(editor, "tableGrid1").SelectAll();
+			typeof(frmTable).GetField("selectedID", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(editor, 1);
+			Ui.Pick(editor, "ArticlesGroeperen");
+			Assert.Equal(1, Count(shop, "articles", "cboid='A100' AND lparent AND cparentid=''"));
+			Assert.Equal(3, Count(shop, "articles", "cparentid='A100' AND !lparent"));
+			// a right click on a column header shows the menu too, here an empty one
+			Ui.Find<DataGridView>(editor, "tableGrid1").ClearSelection();
+			typeof(frmTable).GetMethod("tableGrid1_CellMouseDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(editor,
+				new object[] { null, new DataGridViewCellMouseEventArgs(0, -1, 5, 5, new MouseEventArgs(MouseButtons.Right, 1, 5, 5, 0)) });
+			editor.Close();
 			shop.db.CloseConnection();
 		}
 
@@ -187,7 +274,55 @@ namespace NorteTo.Tests
 			Assert.Equal(2, items);
 			Assert.Equal(1, Count(shop, "art_webgrp", "cartid='B300' AND iwebgrp=1 AND !ldeleted AND ldirty AND iid>0"));
 			Assert.Equal(1, Count(shop, "art_webgrp", "cartid='A100' AND iwebgrp=1 AND ldeleted AND ldirty"));
+
+			// the three resyncs flag their rows
+			shop.db.QueryScalar("UPDATE webgroups SET ldirty=.F.");
+			shop.db.QueryScalar("UPDATE art_webgrp SET ldirty=.F.");
+			meubels.Nodes[0].Checked = true;
+			Ui.AnswerMessageBox(DialogResult.Yes);
+			Ui.Pick(editor, "synchroniseerGemarkeerdeRecordsToolStripMenuItem_Click");
+			Assert.Equal(1, Count(shop, "webgroups", "ldirty AND cdesc='Stoelen'"));
+			Ui.AnswerMessageBox(DialogResult.Yes);
+			Ui.Pick(editor, "synchroniseerTabelVolledigOpnieuwToolStripMenuItem_Click");
+			Assert.Equal(0, Count(shop, "webgroups", "!ldirty"));
+			Ui.AnswerMessageBox(DialogResult.Yes);
+			Ui.Pick(editor, "synchroniseerArtikelkoppelingenVolledigOpnieuwToolStripMenuItem_Click");
+			Assert.Equal(0, Count(shop, "art_webgrp", "!ldirty"));
+			Assert.Equal(1, Count(shop, "syncqueue", "table='art_webgrp' AND command='clear'"));
 			editor.Close();
+			shop.db.CloseConnection();
+		}
+
+		[Fact]
+		public void EditingOneWebgroupAfterAnotherKeepsTheirValuesApart()
+		{
+			NorteTo.Objects.Shop shop = BackOfficeShop.Create();
+			var defs = new Document(Application.Instance.xTableDefs.OuterXml);
+			Node webgroups = defs.SelectSingleNode("tables/table[@name='webgroups']");
+			webgroups.SelectSingleNode("fields").AppendChild(defs.ImportNode(new Document("<field name=\"cartgroup/group\" title=\"Artikelgroep\" multival=\"true\"/>").Root, true));
+			webgroups.SelectSingleNode("edit/page/field[@name='cartgroup']").SetAttribute("name", "cartgroup/group");
+			defs.Save(shop.path.Replace('\\', '/') + "/tables.xml");
+			shop = new NorteTo.Objects.Shop(shop.Name);
+			shop.db.OpenConnection();
+			shop.db.QueryScalar("UPDATE webgroups SET cartgroup='<xml><group>G1</group><group>G2</group></xml>' WHERE iid=1");
+			// text from before the column held xml
+			shop.db.QueryScalar("UPDATE webgroups SET cartgroup='oude tekst' WHERE iid=2");
+			var editor = new NorteTo.UI.EditTables.Webgroups(shop);
+			editor.Show();
+			TreeNode meubels = Ui.Find<TreeView>(editor, "treeView1").Nodes[0].Nodes[0];
+			Ui.Answer<EditRecord>(dialog => dialog.AcceptButton.PerformClick());
+			Ui.Pick(editor, "Event_Bewerken", "cmNode", meubels);
+			Ui.Answer<EditRecord>(dialog =>
+			{
+				Ui.Find<TextBox>(dialog, "cdesc_NL").Text = "Stoelen en banken";
+				dialog.AcceptButton.PerformClick();
+			});
+			Ui.Pick(editor, "Event_Bewerken", "cmNode", meubels.Nodes[0]);
+			editor.Close();
+
+			Assert.Equal("<xml><group>G1</group><group>G2</group></xml>", shop.db.GetValueString("webgroups", "cartgroup", "iid=1"));
+			Assert.DoesNotContain("G1", shop.db.GetValueString("webgroups", "cartgroup", "iid=2"));
+			Assert.Equal(1, Count(shop, "webgroups", "iid=2 AND cdesc='Stoelen en banken'"));
 			shop.db.CloseConnection();
 		}
 

@@ -80,6 +80,22 @@ namespace NorteTo.Tests
 		}
 
 		[Fact]
+		public void ASyncThatFailsOnItsThreadEndsAndCanStartAgain()
+		{
+			MainForm main = Open(TestShop.Create());
+			NorteTo.UI.Shop tab = Tab(main);
+			NorteTo.Objects.Shop shop = ShopOf(tab);
+			NorteTo.Objects.Database db = shop.db;
+			shop.db = new NorteTo.Objects.Database("provider=vfpoledb.1;data source=" + TestShop.DataFolder + "/missing/db/Shop.dbc;");
+			var synchronise = Ui.Find<Button>(tab, "btnSynchronise");
+			Ui.AnswerMessageBox(DialogResult.OK);
+			synchronise.PerformClick();
+			WaitFor(() => synchronise.Text == "Synchroniseren" && Ui.Find<Button>(tab, "Instellingen").Enabled);
+			shop.db = db;
+			main.Close();
+		}
+
+		[Fact]
 		public void MainWindowMakesNewShopsFromItsMenu()
 		{
 			MainForm main = Open(TestShop.Create());
