@@ -569,7 +569,8 @@ namespace NorteTo.Objects.Tables
                         {
 
                             // A line without article whose text is a reason code or remarks is the
-                            // second part of the line before it.
+                            // second part of the line before it. mdesc is preferred when it can be
+                            // read, and cdescshort is used otherwise.
                             string part = drLines.ValueString["cdescshort"];
                             try
                             {
@@ -584,16 +585,7 @@ namespace NorteTo.Objects.Tables
                              * en remarkcode eruit, en plak deze aan de vorige regel */
                             if (bDiscountIsPart && nLine != null && drLines.ValueString["cartboid"].Length == 0)
                             {
-                                // mdesc is preferred when it can be read, and cdescshort is used
-                                // otherwise.
-                                string itemid = drLines.ValueString["cdescshort"];
-                                try
-                                {
-                                    itemid = drLines.ValueString["mdesc"];
-                                }
-                                catch (System.Exception)
-                                {
-                                }
+                                string itemid = part;
                                 if (itemid.StartsWith("reasoncode:"))
                                 {
                                     // This strips the 11-character "reasoncode:" prefix. The

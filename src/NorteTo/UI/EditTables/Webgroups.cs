@@ -136,6 +136,22 @@ namespace NorteTo.UI.EditTables
             cm.Show(this.treeView1, new System.Drawing.Point(e.X, e.Y));
         }
 
+        /// <summary>
+        /// The xml held in a database field; text that is no xml reads as an empty document.
+        /// </summary>
+        static MelriNor.Xml.Document FieldXml(string text)
+        {
+            try
+            {
+                return new MelriNor.Xml.Document(text);
+            }
+            catch (Exception)
+            { // maybe an incompatible document structure from an older version (for example,
+              // when a field was just text which was changed to an xml var)
+                return new MelriNor.Xml.Document("<xml/>");
+            }
+        }
+
         void Event_Bewerken(object sender, EventArgs e)
         {
             if (cmNode == null) { return; }
@@ -165,16 +181,7 @@ namespace NorteTo.UI.EditTables
                     string dbtext = rec.GetText("result/rec/" + dbname);
                     if (dbtext.Length > 0)
                     {
-                        MelriNor.Xml.Document dbxml = null;
-                        try
-                        {
-                            dbxml = new MelriNor.Xml.Document(dbtext);
-                        }
-                        catch (Exception)
-                        { // maybe an incompatible document structure from an older version (for example,
-                          // when a field was just text which was changed to an xml var)
-                            dbxml = new MelriNor.Xml.Document("<xml/>");
-                        }
+                        MelriNor.Xml.Document dbxml = FieldXml(dbtext);
                         MelriNor.Xml.NodeList values = dbxml.SelectNodes("xml" + fieldname.Substring(u));
                         // For multi-value fields the edit definition gets one cloned field per
                         // stored value, tagged with idx, inserted before the original. For
@@ -251,15 +258,7 @@ namespace NorteTo.UI.EditTables
                         string xmldata = dirty.InnerText;
                         if (xmldata.Length > 0)
                         {
-                            MelriNor.Xml.Document dbxml;
-                            try
-                            {
-                                dbxml = new MelriNor.Xml.Document(xmldata);
-                            }
-                            catch (Exception)
-                            { // old text that is no xml, as tolerated when loading
-                                dbxml = new MelriNor.Xml.Document("<xml/>");
-                            }
+                            MelriNor.Xml.Document dbxml = FieldXml(xmldata);
                             dbxml.SelectNodes(xmltag).RemoveAll(); // selectnodes used because compatibility with .net 1.1
                             xmldata = dbxml.OuterXml;
                         }
@@ -290,15 +289,7 @@ namespace NorteTo.UI.EditTables
                             {
                                 string xmldata = dirty.InnerText;
                                 if (xmldata.Length == 0) { xmldata = "<xml></xml>"; }
-                                MelriNor.Xml.Document dbxml;
-                                try
-                                {
-                                    dbxml = new MelriNor.Xml.Document(xmldata);
-                                }
-                                catch (Exception)
-                                { // old text that is no xml, as tolerated when loading
-                                    dbxml = new MelriNor.Xml.Document("<xml/>");
-                                }
+                                MelriNor.Xml.Document dbxml = FieldXml(xmldata);
                                 MelriNor.Xml.Node tmp = dbxml.SelectSingleNode(xmltag);
                                 // Multi-value entries always append a new tag. Single-value
                                 // entries reuse the existing tag and create it only when it is
