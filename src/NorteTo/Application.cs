@@ -51,11 +51,11 @@ namespace NorteTo {
 
             // The optional NorteTo.xml is read from the program directory, not the data
             // folder.
-            var settings = new System.IO.DirectoryInfo(System.Windows.Forms.Application.StartupPath);
+            var directory = new System.IO.DirectoryInfo(System.Windows.Forms.Application.StartupPath);
 
             MelriNor.Xml.Document doc = new MelriNor.Xml.Document();
             try {
-                doc.Load(Objects.Utils.AddBS(settings.FullName) + "NorteTo.xml");
+                doc.Load(Objects.Utils.AddBS(directory.FullName) + "NorteTo.xml");
             } catch (Exception e) {
                 // Bestand kon niet gevonden worden...
                 doc.LoadXml("<bvwscsettings/>");
@@ -71,18 +71,18 @@ namespace NorteTo {
             }
 
             // Zowel BasePath als BasePath.exists worden gezet en getest.
-            settings = new System.IO.DirectoryInfo(BasePath);
+            directory = new System.IO.DirectoryInfo(BasePath);
             try {
-                if (!settings.Exists) {
-                    settings.Create();
+                if (!directory.Exists) {
+                    directory.Create();
                 }
             } catch (Exception e) {
                 System.Windows.Forms.MessageBox.Show("Can't create BasePath " + BasePath);
             }
             // Rebuilt after Create so that Exists is read fresh; a DirectoryInfo made before the
             // folder was created can still report false.
-            settings = new System.IO.DirectoryInfo(BasePath);
-            BasePathExists = settings.Exists;
+            directory = new System.IO.DirectoryInfo(BasePath);
+            BasePathExists = directory.Exists;
 
             // Als de directories in orde zijn dan wordt de hoofdstructuur opgebouwd.
             if (BasePathExists) {
@@ -137,15 +137,15 @@ namespace NorteTo {
         public bool CreateSubdir(String Dir, String Subdir) {
             // Returns false only when the parent folder is missing; the subfolder is created on
             // demand and an existing one counts as success.
-            System.IO.DirectoryInfo maydir = new System.IO.DirectoryInfo(Dir);
-            if (!maydir.Exists) {
+            System.IO.DirectoryInfo parentDir = new System.IO.DirectoryInfo(Dir);
+            if (!parentDir.Exists) {
                 return false;
             }
             System.IO.DirectoryInfo subDir = new System.IO.DirectoryInfo(Objects.Utils.AddBS(Dir) + Subdir);
             if (subDir.Exists) {
                 return true;
             }
-            maydir.CreateSubdirectory(Subdir);
+            parentDir.CreateSubdirectory(Subdir);
             return true;
         }
 

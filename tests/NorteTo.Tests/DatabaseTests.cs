@@ -35,8 +35,8 @@ namespace NorteTo.Tests
 			shop.db.QueryScalar("INSERT INTO articles (iid, cboid) VALUES (7, 'A7')");
 			Assert.Equal(8, shop.db.newID("articles"));
 			Assert.Equal(9, shop.db.newID("articles"));
-			Assert.Equal(1, shop.db.newID2("keys", "customerautonum"));
-			Assert.Equal(2, shop.db.newID2("keys", "customerautonum"));
+			Assert.Equal(1, shop.db.newKeyID("keys", "customerautonum"));
+			Assert.Equal(2, shop.db.newKeyID("keys", "customerautonum"));
 			shop.db.CloseConnection();
 		}
 

@@ -80,7 +80,7 @@ namespace NorteTo.Objects
                         // 20240307T142509Z045 (year, month, day, 'T', hour, minute, second, 'Z',
                         // milliseconds). Each part is read from DateTime.Now separately, so the
                         // parts can come from different instants.
-                        String filep = DateTime.Now.Year.ToString("d4") +
+                        String timestamp = DateTime.Now.Year.ToString("d4") +
                             DateTime.Now.Month.ToString("d2") +
                             DateTime.Now.Day.ToString("d2") + "T" +
                             DateTime.Now.Hour.ToString("d2") +
@@ -88,7 +88,7 @@ namespace NorteTo.Objects
                             DateTime.Now.Second.ToString("d2") + "Z" +
                             DateTime.Now.Millisecond.ToString("d3");
 
-                        f.MoveTo(destpath + "\\" + filep + "_" + filename);
+                        f.MoveTo(destpath + "\\" + timestamp + "_" + filename);
                     }
                     else
                         f.Delete();

@@ -35,14 +35,12 @@ namespace NorteTo.Objects
 			{
 				// GetOrdinal throws when the field name is not in the result set.
 				int ordinal = dr.GetOrdinal(fieldName);
-				bool BOresult = dr.IsDBNull(ordinal);
-				return (BOresult);				
+				return (dr.IsDBNull(ordinal));
 			}
 
 			public bool IsNull(int fieldIndex)
 			{
-				bool BOresult = dr.IsDBNull(fieldIndex);
-				return (BOresult);
+				return (dr.IsDBNull(fieldIndex));
 			}
 		}
 
@@ -58,8 +56,7 @@ namespace NorteTo.Objects
 				get
 				{
 					int ordinal = dr.GetOrdinal(fieldName);
-					object BOResult = dr.GetValue(ordinal);
-					return(BOResult);
+					return(dr.GetValue(ordinal));
 				}
 			}
 
@@ -71,8 +68,7 @@ namespace NorteTo.Objects
 					// throwing.
 					try
 					{
-						object BOResult = dr.GetValue(fieldIndex);
-						return(BOResult);
+						return(dr.GetValue(fieldIndex));
 					} catch (Exception Ignore) { }
 
 					// A failed read yields 0 for decimal columns and null for all other types.

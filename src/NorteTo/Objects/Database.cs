@@ -139,7 +139,6 @@ namespace NorteTo.Objects
 					Node rec = doc.CreateElement("rec");
 					for (int i = 0; i < dr.FieldCount; i++)
 					{
-						string v = dr.ValueString[i];
 						rec.AppendChild(dr.FieldName[i], dr.ValueString[i]);
 					}
 					root.AppendChild(rec);
@@ -241,7 +240,7 @@ namespace NorteTo.Objects
 
 		// geef juiste numeriek getal terug per gegeven tabel.key-veld moet in keys database staan
 		// andere keytabel en andere tabelveld combinatie
-		public int newID2(string keytable, string key)
+		public int newKeyID(string keytable, string key)
 		{
 			int iID = 0;
 			bool bInsert = true;

@@ -81,7 +81,7 @@ namespace NorteTo.Objects
 			if (n == null) return;
 
 			JpegQuality = n.GetInt("jpegquality");
-			RaapLijstFilename = DataPath = n.GetText("raaplijstfilename");
+			RaapLijstFilename = n.GetText("raaplijstfilename");
 			DataPath = n.GetText("datapath");
 			ImagePath = n.GetText("imagepath");
 			UseCAN = (n.GetText("customerautonumber/@use") == "true" ? true : false);

@@ -4,7 +4,7 @@ using MelriNor.Xml;
 namespace NorteTo.Objects
 {
 	/// <summary>
-	/// Back-office connection details, stored under &lt;serversettings&gt;.
+	/// Web-shop service connection details, stored under &lt;serversettings&gt;.
 	/// </summary>
 	public class ServerSettings
 	{

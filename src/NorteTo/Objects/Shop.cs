@@ -427,7 +427,7 @@ namespace NorteTo.Objects
 							{
 								// Skips numbers already in use. The key is only written back when
 								// at least one was skipped.
-								int currentCAN = this.db.newID2("keys", "customerautonum");
+								int currentCAN = this.db.newKeyID("keys", "customerautonum");
 								string CANnumber = String.Format(this.localsettings.CANFormat, currentCAN);
 								bool stored = false;
 

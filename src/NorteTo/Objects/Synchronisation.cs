@@ -74,7 +74,6 @@ namespace NorteTo.Objects
 				wsdl.LocalPath = Utils.AddBS(shop.path) + "wsdl";
 				Application.Instance.CreateShopDir(shop.Name, "wsdl");
 			}
-			Node bository = Application.Instance.BackofficeFilters.SelectSingleNode("backoffice");
 			BOSyncIm["articles"] = this.shop.syncsettings.BOSyncArticlesIm;
 			BOSyncEx["articles"] = this.shop.syncsettings.BOSyncArticlesEx;
 			BOSyncIm["customers"] = this.shop.syncsettings.BOSyncCustomersIm;
@@ -803,18 +802,18 @@ namespace NorteTo.Objects
 			Database.Close(dr);
 		}
 
-		public class wgxparent2
+		public class WebgroupParents
 		{
 			public int wg;
 			public List<int> parents = new List<int>();
 		};
-		private List<wgxparent2> WgParents2 = null;
+		private List<WebgroupParents> WgParents = null;
 		/// <summary>
 		/// Expands w.parents from the direct parent into the full ancestor chain by recursing into
 		/// the parent's own entry first; the depth limit of 20 stops a cycle in the group tree from
 		/// recursing forever.
 		/// </summary>
-		protected void MaakDeLijstHierarchisch(wgxparent2 w, int depth)
+		protected void MaakDeLijstHierarchisch(WebgroupParents w, int depth)
 		{
 			if (depth > 20)
 			{
@@ -822,7 +821,7 @@ namespace NorteTo.Objects
 			}
 			if (w.parents.Count > 0)
 			{
-				foreach (wgxparent2 x in this.WgParents2)
+				foreach (WebgroupParents x in this.WgParents)
 				{
 					if (x.wg == w.parents[0])
 					{
@@ -835,7 +834,7 @@ namespace NorteTo.Objects
 		}
 		protected void CreateWgParentsList()
 		{
-			WgParents2 = new List<wgxparent2>();
+			WgParents = new List<WebgroupParents>();
 			// Rows where iid equals iparent are skipped so a group is never its own parent; a
 			// parent of 0 or below counts as a root and adds no entry.
 			DataReader dr = this.shop.db.Query("SELECT DISTINCT iid,iparent FROM webgroups WHERE iid<>0 AND iid<>iparent AND ! ldeleted ORDER BY iid");
@@ -843,18 +842,18 @@ namespace NorteTo.Objects
 			{
 				while (dr.Read())
 				{
-					wgxparent2 w = new wgxparent2();
+					WebgroupParents w = new WebgroupParents();
 
 					w.wg = dr.ValueInt[0];
 					if (dr.ValueInt[1] > 0)
 					{
 						w.parents.Add(dr.ValueInt[1]);
 					}
-					this.WgParents2.Add(w);
+					this.WgParents.Add(w);
 				}
 			}
 			Database.Close(dr);
-			foreach (wgxparent2 w in this.WgParents2)
+			foreach (WebgroupParents w in this.WgParents)
 			{
 				this.MaakDeLijstHierarchisch(w, 0);
 			}
@@ -911,12 +910,12 @@ namespace NorteTo.Objects
 					{
 						break;
 					}
-					// Each article is linked to its own group and, through WgParents2, to every
+					// Each article is linked to its own group and, through WgParents, to every
 					// ancestor group, so filtering on a parent group also finds articles in its
 					// subgroups. CreateWgParentsList must have run first.
 					shop.db.QueryScalar("INSERT INTO ext_art_webgrp (iwebgrp, cartid) VALUES (?, ?)", dr.ValueInt["iwebgrp"], dr.ValueString["cartid"]);
 
-					foreach (wgxparent2 w in this.WgParents2)
+					foreach (WebgroupParents w in this.WgParents)
 					{
 						if (w.wg == dr.ValueInt["iwebgrp"])
 						{

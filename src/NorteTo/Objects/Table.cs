@@ -258,10 +258,10 @@ namespace NorteTo.Objects {
 			BinaryReader reader = new BinaryReader(fs);
 			// The whole file is read into memory, and its length is cast to int, so it must stay
 			// under 2 GB.
-			Byte[] DTgiffile = reader.ReadBytes((int)reader.BaseStream.Length);
+			Byte[] fileData = reader.ReadBytes((int)reader.BaseStream.Length);
 			// "__SHOPTABLE__" is passed as the table name, which marks the upload as a table
 			// export rather than a product file.
-			int sent = filestable.SendFileData(DTgiffile, filename, "__SHOPTABLE__");
+			int sent = filestable.SendFileData(fileData, filename, "__SHOPTABLE__");
 			reader.Close();
 			fs.Close();
 			return sent >= 0 && filestable.SendBatch();
@@ -436,11 +436,11 @@ namespace NorteTo.Objects {
 				string data = "<" + Name + ">";
 				data += Batch.ToString();
 				data += "</" + Name + ">";
-				string respons = PostData(data);
+				string response = PostData(data);
 				Batch = new StringBuilder();
 				// A failed post is turned into an error document in PostData, so this parse and
 				// the error check handle network failures as well.
-				Document doc = new Document(respons);
+				Document doc = new Document(response);
 				Node root = doc.SelectSingleNode(".//error");
 				if (root != null) {
 					if (fbh != null) { fbh.Update(new Helpers.Feedback(Helpers.Feedback.Actions.Error, null, -1, root.GetText(".//description"))); }

@@ -51,7 +51,7 @@ namespace NorteTo.Objects
 			{
 				// The leading "|" is cut off here. With no mapchars no regex is built.
 				Regex r = new Regex(find.Substring(1));
-				value = r.Replace(value, new MatchEvaluator(v2csv_me));
+				value = r.Replace(value, new MatchEvaluator(ReplaceMatch));
 			}
 
 			if (enc != "")
@@ -95,7 +95,7 @@ namespace NorteTo.Objects
 			if (Replacements.Count > 0)
 			{
 				Regex r = new Regex(find.Substring(1));
-				value = r.Replace(value, new MatchEvaluator(v2csv_me));
+				value = r.Replace(value, new MatchEvaluator(ReplaceMatch));
 			}
 
 			return value;
@@ -106,7 +106,7 @@ namespace NorteTo.Objects
 		/// Returns the replacement for the first group that matched. The fallback keeps the matched
 		/// text.
 		/// </summary>
-		static string v2csv_me(Match m)
+		static string ReplaceMatch(Match m)
 		{
 			for (int i = 1; i < m.Groups.Count; i++)
 			{
