@@ -117,11 +117,11 @@ namespace NorteTo.Objects.BackOffices
 					lastindex = m.Index + m.Length;
 				}
 			}
-			NodeList nl2;
-			nl2 = filterXml.SelectNodes("import/filters/filter");
+			NodeList filterNodes;
+			filterNodes = filterXml.SelectNodes("import/filters/filter");
 			// The first pass handles plain mappings (no @type) into fvc. Typed filters run
 			// afterwards in a second pass so that they can see every mapped value.
-			foreach (Node ni in nl2)
+			foreach (Node ni in filterNodes)
 			{
 				if (ni.GetText("@type")!="")
 					continue;
@@ -138,7 +138,6 @@ namespace NorteTo.Objects.BackOffices
 				string shopfield = ni.GetText("shopfield");
 				string template = ni.GetText("template");
                 string value = "";
-				ni.GetText("@type");
                 string stype = ni.GetText("shopfield/@type");
 				if (bofield>=0 && bofield<fields.Count)
 				{
@@ -236,7 +235,7 @@ namespace NorteTo.Objects.BackOffices
 				}
 			}
 						
-			foreach (Node ni in nl2)
+			foreach (Node ni in filterNodes)
 			{
 				if (ni.GetText("@type")=="")
 					continue;
@@ -248,10 +247,8 @@ namespace NorteTo.Objects.BackOffices
 						continue;
 				}
 				int bofield = ni.GetInt("bofield");
-				ni.GetText("shopfield");
 				string template = ni.GetText("template");
 				string value = "";
-				ni.GetText("@type");
 				if (bofield>=0 && bofield<fields.Count)
 				{
 					value = Utils.CSVToValue(fields[bofield],fe);

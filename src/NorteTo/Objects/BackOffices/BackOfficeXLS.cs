@@ -42,8 +42,7 @@ namespace NorteTo.Objects.BackOffices
 			if (!fi.Exists)
 				return false;
 			int header= xml.GetInt("import/header");
-			FileInfo myFile = new FileInfo(file);
-			wb = Workbook.getWorkbook(myFile);
+			wb = Workbook.getWorkbook(fi);
 			sheets = wb.getSheets();
 			activesheet = sheets[0];
 			// Starts one row before the first data row, because GetRecord increments first. For
@@ -95,9 +94,9 @@ namespace NorteTo.Objects.BackOffices
 					break;
 			} while (true);
 			FieldValueCollection fvc = new FieldValueCollection();
-			NodeList nl2;
-			nl2 = filterXml.SelectNodes("import/filters/filter");
-			foreach (Node ni in nl2)
+			NodeList filterNodes;
+			filterNodes = filterXml.SelectNodes("import/filters/filter");
+			foreach (Node ni in filterNodes)
 			{
 				if (ni.GetText("@type")!="")
 					continue;
@@ -112,7 +111,6 @@ namespace NorteTo.Objects.BackOffices
 				string shopfield = ni.GetText("shopfield");
 				string template = ni.GetText("template");
 				string value = "";
-				ni.GetText("@type");
                 string stype = ni.GetText("shopfield/@type");
 				if (bofield>=0 && bofield<record.Count)
 				{
@@ -201,7 +199,7 @@ namespace NorteTo.Objects.BackOffices
 				}
 			}
 						
-			foreach (Node ni in nl2)
+			foreach (Node ni in filterNodes)
 			{
 				if (ni.GetText("@type")=="")
 					continue;
@@ -213,10 +211,8 @@ namespace NorteTo.Objects.BackOffices
 						continue;
 				}
 				int bofield = ni.GetInt("bofield");
-				ni.GetText("shopfield");
 				string template = ni.GetText("template");
 				string value = "";
-				ni.GetText("@type");
 				if (bofield>=0 && bofield<record.Count)
 				{
 					value = record[bofield];

@@ -80,9 +80,9 @@ namespace NorteTo.Objects.BackOffices
 			Node rn = records[recidx];
 			recidx++;
 			FieldValueCollection fvc = new FieldValueCollection();
-			NodeList nl2;
-			nl2 = filterXml.SelectNodes("import/filters/filter");
-			foreach (Node ni in nl2)
+			NodeList filterNodes;
+			filterNodes = filterXml.SelectNodes("import/filters/filter");
+			foreach (Node ni in filterNodes)
 			{
 				if (ni.GetText("@type")!="")
 					continue;
@@ -100,7 +100,6 @@ namespace NorteTo.Objects.BackOffices
 				string value = "";
 				string nodevalue = ni.GetText("shopfield/@nodevalue");
 				string template = ni.GetText("template");
-				ni.GetText("@type");
                 string stype = ni.GetText("shopfield/@type");
 				string lang = ni.GetText("@bolangcode");
 				if (bofield!="")
@@ -209,15 +208,15 @@ namespace NorteTo.Objects.BackOffices
 				}
 			}
 						
-			foreach (Node ni in nl2)
+			foreach (Node ni in filterNodes)
 			{
 				if (ni.GetText("@type")=="")
 					continue;
-				string _tempF = ni.GetText("bofield");
-				string _data = "";
-				if(_tempF != "")
-					_data = rn.GetText(_tempF);
-				table.HandleFilter(ni,fvc, _data);
+				string bofield = ni.GetText("bofield");
+				string value = "";
+				if(bofield != "")
+					value = rn.GetText(bofield);
+				table.HandleFilter(ni,fvc, value);
 
 			}
 			return fvc;

@@ -33,9 +33,9 @@ namespace NorteTo.Objects.Tables {
 		/// Holds one article's web group list as a comma string, e.g. ",12,!7,30". A "!" entry
 		/// marks a group from a negative filter, and the import loop resolves it later.
 		/// </summary>
-		private class WGMS {
+		private class WebgroupMembership {
 			public string wgs = "";
-			public WGMS() {
+			public WebgroupMembership() {
 			}
 		}
 
@@ -43,7 +43,7 @@ namespace NorteTo.Objects.Tables {
 		/// Keyed by cboid. These three maps are rebuilt at the start of every import and filled by
 		/// HandleFilter.
 		/// </summary>
-		Dictionary<string, Articles.WGMS>  WebgroupMemberships;
+		Dictionary<string, Articles.WebgroupMembership>  WebgroupMemberships;
 		Dictionary<string, string> ClusterMemberships;
 		Dictionary<string, string> ArtPropMemberships;
 
@@ -775,7 +775,7 @@ namespace NorteTo.Objects.Tables {
 
 			if (bo != null) {
 
-				WebgroupMemberships = new Dictionary<string, Articles.WGMS>();
+				WebgroupMemberships = new Dictionary<string, Articles.WebgroupMembership>();
 				ClusterMemberships = new Dictionary<string, string>();
 				ArtPropMemberships = new Dictionary<string, string>();
 
@@ -1034,7 +1034,7 @@ namespace NorteTo.Objects.Tables {
 				case "webgrouplink":
 					//gather all webgrouplinks for this id
 
-					if (!WebgroupMemberships.ContainsKey(CBOID)) WebgroupMemberships.Add(CBOID, new WGMS( ) );
+					if (!WebgroupMemberships.ContainsKey(CBOID)) WebgroupMemberships.Add(CBOID, new WebgroupMembership( ) );
 
 
 					NodeList bovalues = filter.SelectNodes("bovalue");
@@ -1070,7 +1070,7 @@ namespace NorteTo.Objects.Tables {
 
 				case "artgroup2webgroup":
 
-					if (!WebgroupMemberships.ContainsKey(CBOID)) WebgroupMemberships.Add(CBOID, new WGMS());
+					if (!WebgroupMemberships.ContainsKey(CBOID)) WebgroupMemberships.Add(CBOID, new WebgroupMembership());
 
 					if (value.Trim().Length > 0) {
 
@@ -1104,7 +1104,7 @@ namespace NorteTo.Objects.Tables {
 
 				case "articleproperty":
 
-					if (!WebgroupMemberships.ContainsKey(CBOID)) WebgroupMemberships.Add(CBOID, new WGMS());
+					if (!WebgroupMemberships.ContainsKey(CBOID)) WebgroupMemberships.Add(CBOID, new WebgroupMembership());
 
 					if (value.Trim().Length > 0) {
 

@@ -31,8 +31,8 @@ namespace NorteTo.Objects.Tables
         {
             this.wsdl = wsdl;
 
-            string cDatq = "<" + this.Name + "><dmodified>" + lastsyncdate + "*</dmodified></" + this.Name + ">";
-            string cXMLResponse = RetrieveData(cDatq);
+            string cData = "<" + this.Name + "><dmodified>" + lastsyncdate + "*</dmodified></" + this.Name + ">";
+            string cXMLResponse = RetrieveData(cData);
             return WriteLocalDataset(cXMLResponse);
         }
 
@@ -44,7 +44,7 @@ namespace NorteTo.Objects.Tables
         {
             // These are the fields compared against the local record, with a comma on both sides
             // of the list. dcreated and dmodified are not in it, since they are overwritten below.
-            string IDLine = ",cboid,cemailaddr,ccurcode,ccompname,cjobtitle,cinitials,cfirstname,cmiddlenam,clastname,cgender,caddress1,caddress2,ccity,czipcode,cstate,ccountry,cpoboxno,cpoboxcity,cpoboxzipc,cpoboxstat,cpoboxcoun,cphonenumb,cfaxnumber,cmobilepho,cvatcode,cdeladdres,cdeladdre2,cdelcity,cdelzipcod,cdelstate,cdelcountr,lshowvat,cgroup,ckvknr,ckvkcity,cbtwnr,cextra1,cextra2,cextra3,cextra4,cextra5,cextra6,cextra7,cextra8,cextra9,cextra10,ccntrycode,clangcode,cbanknr,cbankname,cdelname,mstatus,cpaycond,";
+            string CompareFields = ",cboid,cemailaddr,ccurcode,ccompname,cjobtitle,cinitials,cfirstname,cmiddlenam,clastname,cgender,caddress1,caddress2,ccity,czipcode,cstate,ccountry,cpoboxno,cpoboxcity,cpoboxzipc,cpoboxstat,cpoboxcoun,cphonenumb,cfaxnumber,cmobilepho,cvatcode,cdeladdres,cdeladdre2,cdelcity,cdelzipcod,cdelstate,cdelcountr,lshowvat,cgroup,ckvknr,ckvkcity,cbtwnr,cextra1,cextra2,cextra3,cextra4,cextra5,cextra6,cextra7,cextra8,cextra9,cextra10,ccntrycode,clangcode,cbanknr,cbankname,cdelname,mstatus,cpaycond,";
             bool bUpdate = true;
 
             // A customer that is not yet in the local customers table is always written to the
@@ -55,7 +55,7 @@ namespace NorteTo.Objects.Tables
                 Database.FieldValueCollection fvcSrc = shop.db.GetRecordFVC("customers", "*", "cboid=?", record.GetText("cboid"));
                 Database.FieldValueCollection fvcDest = shop.db.XmlNodeToFVC("customers", record);
 
-                if (!shop.db.CompareFVC(fvcSrc, fvcDest, IDLine))
+                if (!shop.db.CompareFVC(fvcSrc, fvcDest, CompareFields))
                 {
                     bUpdate = true;
                 }

@@ -51,43 +51,43 @@ namespace NorteTo.Objects.Tables
                     // sourcebasepath below, so the prefix match between them works.
                     qfn = qfn.Replace("/", "\\");
                     string destbasepath = "";
-                    MelriNor.Xml.Document extrar;
+                    MelriNor.Xml.Document extraDoc;
                     try
                     {
-                        extrar = new MelriNor.Xml.Document(extra);
+                        extraDoc = new MelriNor.Xml.Document(extra);
                     }
                     catch (Exception)
                     {
                         // Unparseable or empty extra data falls back to an empty imagescale, so no
                         // rules apply and the file is sent as is.
-                        extrar = new Document("<imagescale />");
+                        extraDoc = new Document("<imagescale />");
                     }
-                    destbasepath = extrar.Root.GetText("@destfolder", "");
+                    destbasepath = extraDoc.Root.GetText("@destfolder", "");
                     if (destbasepath.Length == 0)
                     {
-                        destbasepath = extrar.Root.GetText("destbasepath", "");
+                        destbasepath = extraDoc.Root.GetText("destbasepath", "");
                     }
                     // The source base path is looked up in three places in turn; the first
                     // non-empty one wins.
-                    string sourcebp = extrar.GetText(".//imagescale/sourcebasepath");
-                    if (sourcebp == "")
+                    string sourcebasepath = extraDoc.GetText(".//imagescale/sourcebasepath");
+                    if (sourcebasepath == "")
                     {
-                        sourcebp = extrar.GetText(".//file/@sourcebasepath");
+                        sourcebasepath = extraDoc.GetText(".//file/@sourcebasepath");
                     }
-                    if (sourcebp == "")
+                    if (sourcebasepath == "")
                     {
-                        sourcebp = extrar.GetText(".//dirinfo/sourcebasepath");
+                        sourcebasepath = extraDoc.GetText(".//dirinfo/sourcebasepath");
                     }
-                    sourcebp = sourcebp.Replace("/", "\\").TrimEnd('\\');
+                    sourcebasepath = sourcebasepath.Replace("/", "\\").TrimEnd('\\');
                     var relpath = "";
                     // relpath is the folder under the source base path, with forward slashes and a
                     // trailing "/". E.g. base "C:\img" and file "C:\img\shoes\a.jpg" give
                     // "shoes/"; a file directly under the base gives "".
-                    if (sourcebp != "")
+                    if (sourcebasepath != "")
                     {
-                        if (qfn.ToLower().StartsWith(sourcebp.ToLower()))
+                        if (qfn.ToLower().StartsWith(sourcebasepath.ToLower()))
                         {
-                            relpath = qfn.Substring(sourcebp.Length);
+                            relpath = qfn.Substring(sourcebasepath.Length);
                             pos = relpath.LastIndexOf('\\');
                             if (pos >= 0)
                             {
@@ -139,20 +139,20 @@ namespace NorteTo.Objects.Tables
                         if (fi.Exists)
                         {
                             bool imageseq = false;
-                            if (extrar.SelectNodes(".//imagescale/rule").Count > 0)
+                            if (extraDoc.SelectNodes(".//imagescale/rule").Count > 0)
                             {
                                 imageseq = true;
                             }
                             bool fileseq = true;
                             // Only the literal "false" suppresses uploading the original next to
                             // the scaled copies.
-                            if (extrar.GetText(".//imagescale/preserve") == "false")
+                            if (extraDoc.GetText(".//imagescale/preserve") == "false")
                             {
                                 fileseq = false;
                             }
                             if (imageseq)
                             {
-                                foreach (Node rule in extrar.SelectNodes("//imagescale/rule"))
+                                foreach (Node rule in extraDoc.SelectNodes("//imagescale/rule"))
                                 {
                                     int width = rule.GetInt("width");
                                     int height = rule.GetInt("height");
@@ -220,24 +220,24 @@ namespace NorteTo.Objects.Tables
                                         // "/".
                                         prefix = prefix.Replace("[sourcerelativepath]/", relpath);
                                         prefix = prefix.Replace("[sourcerelativepath]", relpath);
-                                        string crawlfilename = filename;
-                                        pos = crawlfilename.LastIndexOf('\\');
+                                        string scaledfilename = filename;
+                                        pos = scaledfilename.LastIndexOf('\\');
                                         if (pos >= 0)
                                         {
-                                            crawlfilename = prefix + crawlfilename.Substring(pos + 1);
+                                            scaledfilename = prefix + scaledfilename.Substring(pos + 1);
                                         }
                                         else
                                         {
-                                            crawlfilename = prefix + crawlfilename;
+                                            scaledfilename = prefix + scaledfilename;
                                         }
                                         // Collapses repeated slashes from the prefix, then
                                         // converts to backslashes for the server name.
-                                        while (crawlfilename.IndexOf("//") >= 0)
+                                        while (scaledfilename.IndexOf("//") >= 0)
                                         {
-                                            crawlfilename = crawlfilename.Replace("//", "/");
+                                            scaledfilename = scaledfilename.Replace("//", "/");
                                         }
-                                        crawlfilename = crawlfilename.Replace("/", "\\");
-                                        if (SendFileData(imageFile, crawlfilename, data.ValueString["ctable"]) < 0)
+                                        scaledfilename = scaledfilename.Replace("/", "\\");
+                                        if (SendFileData(imageFile, scaledfilename, data.ValueString["ctable"]) < 0)
                                         {
                                             // IO Error
                                             rv = false;
@@ -265,10 +265,10 @@ namespace NorteTo.Objects.Tables
                                 }
                                 finalname = finalname.Replace("/", "\\");
                                 finalname = Regex.Replace(finalname, "\\\\+", "\\");
-                                int t2 = SendFileData(br.ReadBytes((int)br.BaseStream.Length), finalname, data.ValueString["ctable"]);
+                                int sent = SendFileData(br.ReadBytes((int)br.BaseStream.Length), finalname, data.ValueString["ctable"]);
                                 br.Close();
                                 fs.Close();
-                                if (t2 < 0)
+                                if (sent < 0)
                                 {
                                     // IO Error
                                     rv = false;

@@ -74,8 +74,8 @@ namespace NorteTo.Objects.Tables
         {
             this.wsdl = wsdl;
 
-            string cDatq = "<" + this.Name + "></" + this.Name + ">";
-            string cXMLResponse = RetrieveData(cDatq);
+            string cData = "<" + this.Name + "></" + this.Name + ">";
+            string cXMLResponse = RetrieveData(cData);
             return WriteLocalDataset(cXMLResponse);
         }
 
@@ -83,7 +83,7 @@ namespace NorteTo.Objects.Tables
         {
             // These are the fields compared against the local order. An order that is new locally
             // is always written.
-            string IDLine = ",iid,dorder,ccustboid,cdeladdres,cdeladdr2,cdelcity,cdelstate,cdelcountr,cdelzipcod,nsubtotal,nvattax,ndiscount,ipayordid,crefnr,cremarks,cpaymethod,cpaystatus,ccntrycode,ctdpayid,ctdpaykey,cpaysubmet,mpaystatus,cpayordid,cdelname,ddelivery,nordiscprc,";
+            string CompareFields = ",iid,dorder,ccustboid,cdeladdres,cdeladdr2,cdelcity,cdelstate,cdelcountr,cdelzipcod,nsubtotal,nvattax,ndiscount,ipayordid,crefnr,cremarks,cpaymethod,cpaystatus,ccntrycode,ctdpayid,ctdpaykey,cpaysubmet,mpaystatus,cpayordid,cdelname,ddelivery,nordiscprc,";
             bool bUpdate = true;
 
             if (shop.db.CountRecords("orders", "iid=?", record.GetInt("iid")) > 0)
@@ -92,7 +92,7 @@ namespace NorteTo.Objects.Tables
                 Database.FieldValueCollection fvcSrc = shop.db.GetRecordFVC("orders", "*", "iid=?", record.GetInt("iid"));
                 Database.FieldValueCollection fvcDest = shop.db.XmlNodeToFVC("orders", record);
 
-                if (!shop.db.CompareFVC(fvcSrc, fvcDest, IDLine))
+                if (!shop.db.CompareFVC(fvcSrc, fvcDest, CompareFields))
                 {
                     bUpdate = true;
                 }
@@ -437,10 +437,10 @@ namespace NorteTo.Objects.Tables
             {
                 while (drOrder.Read())
                 {
-                    bool bDiscountIsPart = false;
+                    bool bIsContinuation = false;
 
                     // Haal klantgegevens alvast op
-                    Database.FieldValueCollection fvcClant = shop.db.GetRecordFVC("customers", "*", "cboid=?", drOrder.ValueString["ccustboid"]);
+                    Database.FieldValueCollection fvcCustomer = shop.db.GetRecordFVC("customers", "*", "cboid=?", drOrder.ValueString["ccustboid"]);
 
 
                     Node nOrder = nRoot.AppendChild("order");
@@ -457,20 +457,20 @@ namespace NorteTo.Objects.Tables
                         nDeliver.AppendChild("name", drOrder.ValueString["cdelname"]);
                     }
                     else
-                        if (fvcClant != null)
+                        if (fvcCustomer != null)
                         {
-                            if (fvcClant["cdelname"].ToString().Length > 0)
+                            if (fvcCustomer["cdelname"].ToString().Length > 0)
                             {
-                                nDeliver.AppendChild("name", fvcClant["cdelname"].ToString());
+                                nDeliver.AppendChild("name", fvcCustomer["cdelname"].ToString());
                             }
                             else
                             {
                                 nDeliver.AppendChild("name",
                                     System.Text.RegularExpressions.Regex.Replace(
-                                        fvcClant["cinitials"].ToString() + " " +
-                                        fvcClant["cfirstname"].ToString() + " " +
-                                        fvcClant["cmiddlenam"].ToString() + " " +
-                                        fvcClant["clastname"].ToString(),
+                                        fvcCustomer["cinitials"].ToString() + " " +
+                                        fvcCustomer["cfirstname"].ToString() + " " +
+                                        fvcCustomer["cmiddlenam"].ToString() + " " +
+                                        fvcCustomer["clastname"].ToString(),
                                         "\\s+",
                                         " "));
                             }
@@ -488,25 +488,25 @@ namespace NorteTo.Objects.Tables
                         nDeliver.AppendChild("country", drOrder.ValueString["cdelcountr"]);
                     }
                     else
-                        if (fvcClant != null)
+                        if (fvcCustomer != null)
                         {
-                            if (fvcClant["cdeladdres"].ToString().Length > 0)
+                            if (fvcCustomer["cdeladdres"].ToString().Length > 0)
                             {
-                                nDeliver.AppendChild("address1", fvcClant["cdeladdres"].ToString());
-                                nDeliver.AppendChild("address2", fvcClant["cdeladdre2"].ToString());
-                                nDeliver.AppendChild("city", fvcClant["cdelcity"].ToString());
-                                nDeliver.AppendChild("state", fvcClant["cdelstate"].ToString());
-                                nDeliver.AppendChild("zipcode", fvcClant["cdelzipcod"].ToString());
-                                nDeliver.AppendChild("country", fvcClant["cdelcountr"].ToString());
+                                nDeliver.AppendChild("address1", fvcCustomer["cdeladdres"].ToString());
+                                nDeliver.AppendChild("address2", fvcCustomer["cdeladdre2"].ToString());
+                                nDeliver.AppendChild("city", fvcCustomer["cdelcity"].ToString());
+                                nDeliver.AppendChild("state", fvcCustomer["cdelstate"].ToString());
+                                nDeliver.AppendChild("zipcode", fvcCustomer["cdelzipcod"].ToString());
+                                nDeliver.AppendChild("country", fvcCustomer["cdelcountr"].ToString());
                             }
                             else
                             {
-                                nDeliver.AppendChild("address1", fvcClant["caddress1"].ToString());
-                                nDeliver.AppendChild("address2", fvcClant["caddress2"].ToString());
-                                nDeliver.AppendChild("zipcode", fvcClant["czipcode"].ToString());
-                                nDeliver.AppendChild("city", fvcClant["ccity"].ToString());
-                                nDeliver.AppendChild("state", fvcClant["cstate"].ToString());
-                                nDeliver.AppendChild("country", fvcClant["ccountry"].ToString());
+                                nDeliver.AppendChild("address1", fvcCustomer["caddress1"].ToString());
+                                nDeliver.AppendChild("address2", fvcCustomer["caddress2"].ToString());
+                                nDeliver.AppendChild("zipcode", fvcCustomer["czipcode"].ToString());
+                                nDeliver.AppendChild("city", fvcCustomer["ccity"].ToString());
+                                nDeliver.AppendChild("state", fvcCustomer["cstate"].ToString());
+                                nDeliver.AppendChild("country", fvcCustomer["ccountry"].ToString());
                             }
                         }
 
@@ -526,35 +526,35 @@ namespace NorteTo.Objects.Tables
 
                     Node nCustomer = nOrder.AppendChild("customer");
                     nCustomer.AppendChild("id", drOrder.ValueString["ccustboid"]);
-                    if (fvcClant != null)
+                    if (fvcCustomer != null)
                     {
-                        nCustomer.AppendChild("email", fvcClant["cemailaddr"].ToString());
-                        nCustomer.AppendChild("companyname", fvcClant["ccompname"].ToString());
-                        nCustomer.AppendChild("initials", fvcClant["cinitials"].ToString());
-                        nCustomer.AppendChild("firstname", fvcClant["cfirstname"].ToString());
-                        nCustomer.AppendChild("middle", fvcClant["cmiddlenam"].ToString());
-                        nCustomer.AppendChild("lastname", fvcClant["clastname"].ToString());
-                        nCustomer.AppendChild("gender", fvcClant["cgender"].ToString());
-                        nCustomer.AppendChild("address1", fvcClant["caddress1"].ToString());
-                        nCustomer.AppendChild("address2", fvcClant["caddress2"].ToString());
-                        nCustomer.AppendChild("zipcode", fvcClant["czipcode"].ToString());
-                        nCustomer.AppendChild("city", fvcClant["ccity"].ToString());
-                        nCustomer.AppendChild("state", fvcClant["cstate"].ToString());
-                        nCustomer.AppendChild("country", fvcClant["ccountry"].ToString());
-                        nCustomer.AppendChild("phone", fvcClant["cphonenumb"].ToString());
-                        nCustomer.AppendChild("bankaccount", fvcClant["cbanknr"].ToString());
-                        nCustomer.AppendChild("vatnumber", fvcClant["cbtwnr"].ToString());
-                        nCustomer.AppendChild("kvknumber", fvcClant["ckvknr"].ToString());
-                        nCustomer.AppendChild("kvkcity", fvcClant["ckvkcity"].ToString());
+                        nCustomer.AppendChild("email", fvcCustomer["cemailaddr"].ToString());
+                        nCustomer.AppendChild("companyname", fvcCustomer["ccompname"].ToString());
+                        nCustomer.AppendChild("initials", fvcCustomer["cinitials"].ToString());
+                        nCustomer.AppendChild("firstname", fvcCustomer["cfirstname"].ToString());
+                        nCustomer.AppendChild("middle", fvcCustomer["cmiddlenam"].ToString());
+                        nCustomer.AppendChild("lastname", fvcCustomer["clastname"].ToString());
+                        nCustomer.AppendChild("gender", fvcCustomer["cgender"].ToString());
+                        nCustomer.AppendChild("address1", fvcCustomer["caddress1"].ToString());
+                        nCustomer.AppendChild("address2", fvcCustomer["caddress2"].ToString());
+                        nCustomer.AppendChild("zipcode", fvcCustomer["czipcode"].ToString());
+                        nCustomer.AppendChild("city", fvcCustomer["ccity"].ToString());
+                        nCustomer.AppendChild("state", fvcCustomer["cstate"].ToString());
+                        nCustomer.AppendChild("country", fvcCustomer["ccountry"].ToString());
+                        nCustomer.AppendChild("phone", fvcCustomer["cphonenumb"].ToString());
+                        nCustomer.AppendChild("bankaccount", fvcCustomer["cbanknr"].ToString());
+                        nCustomer.AppendChild("vatnumber", fvcCustomer["cbtwnr"].ToString());
+                        nCustomer.AppendChild("kvknumber", fvcCustomer["ckvknr"].ToString());
+                        nCustomer.AppendChild("kvkcity", fvcCustomer["ckvkcity"].ToString());
 
                         Node nDelAdr = nCustomer.AppendChild("deliveryaddress");
-                        nDelAdr.AppendChild("name", fvcClant["cdelname"].ToString());
-                        nDelAdr.AppendChild("address1", fvcClant["cdeladdres"].ToString());
-                        nDelAdr.AppendChild("address2", fvcClant["cdeladdre2"].ToString());
-                        nDelAdr.AppendChild("city", fvcClant["cdelcity"].ToString());
-                        nDelAdr.AppendChild("state", fvcClant["cdelstate"].ToString());
-                        nDelAdr.AppendChild("zipcode", fvcClant["cdelzipcod"].ToString());
-                        nDelAdr.AppendChild("country", fvcClant["cdelcountr"].ToString());
+                        nDelAdr.AppendChild("name", fvcCustomer["cdelname"].ToString());
+                        nDelAdr.AppendChild("address1", fvcCustomer["cdeladdres"].ToString());
+                        nDelAdr.AppendChild("address2", fvcCustomer["cdeladdre2"].ToString());
+                        nDelAdr.AppendChild("city", fvcCustomer["cdelcity"].ToString());
+                        nDelAdr.AppendChild("state", fvcCustomer["cdelstate"].ToString());
+                        nDelAdr.AppendChild("zipcode", fvcCustomer["cdelzipcod"].ToString());
+                        nDelAdr.AppendChild("country", fvcCustomer["cdelcountr"].ToString());
                     }
 
                     Node nOrderLines = nOrder.AppendChild("lines");
@@ -579,22 +579,21 @@ namespace NorteTo.Objects.Tables
                             catch (System.Exception)
                             {
                             }
-                            bDiscountIsPart = part.StartsWith("reasoncode:") || part.StartsWith("remarks:");
+                            bIsContinuation = part.StartsWith("reasoncode:") || part.StartsWith("remarks:");
 
                             /* Als dit het tweede deel van voorgaande regel betreft, haal dan het reason- 
                              * en remarkcode eruit, en plak deze aan de vorige regel */
-                            if (bDiscountIsPart && nLine != null && drLines.ValueString["cartboid"].Length == 0)
+                            if (bIsContinuation && nLine != null && drLines.ValueString["cartboid"].Length == 0)
                             {
-                                string itemid = part;
-                                if (itemid.StartsWith("reasoncode:"))
+                                if (part.StartsWith("reasoncode:"))
                                 {
                                     // This strips the 11-character "reasoncode:" prefix. The
                                     // branch below strips the 8-character "remarks:" prefix.
-                                    nLine.AppendChild("reasoncode", itemid.Substring(11).Trim());
+                                    nLine.AppendChild("reasoncode", part.Substring(11).Trim());
                                 }
-                                else if (itemid.StartsWith("remarks:"))
+                                else if (part.StartsWith("remarks:"))
                                 {
-                                    nLine.AppendChild("remarks", itemid.Substring(8).Trim());
+                                    nLine.AppendChild("remarks", part.Substring(8).Trim());
                                 }
                             }
                             else /* Nieuwe regel */
