@@ -92,7 +92,6 @@ namespace NorteTo.UI {
         int cy = field.GetInt("@height", 2);
         switch (field.GetText("@type")) {
           case "radio":
-            NodeList options = field.SelectNodes("option");
             cy = 2; // Combobox is 1 unit, labels are a half unit
             break;
           case "int":
@@ -171,14 +170,14 @@ namespace NorteTo.UI {
     /// After recursing, gives every field child the widest label width and every group or row child
     /// the widest child width, so siblings line up at the same size.
     /// </summary>
-    protected void SizeControlCX2(Node node) {
+    protected void EqualizeChildSizes(Node node) {
       int maxCx = 0;
       int maxLcx = 0;
       // Determine maximum width
       NodeList nodes = node.SelectNodes("*");
       for (int i = 0, nodesCount = nodes.Count; i < nodesCount; i++) {
         Node child = nodes[i];
-        SizeControlCX2(child);
+        EqualizeChildSizes(child);
         maxCx = Math.Max(maxCx, child.GetInt("@cx"));
         maxLcx = Math.Max(maxLcx, child.GetInt("@lcx"));
       }
@@ -200,18 +199,18 @@ namespace NorteTo.UI {
     /// A width such as "50%" sets cx to that share of the parent's cx, using integer division; e.g.
     /// 50% of 37 gives 18. It runs before heights and positions, which depend on cx.
     /// </summary>
-    protected void SizeControlCX3(Node node) {
+    protected void SizePercentageWidths(Node node) {
       foreach (Node child in node.SelectNodes("*")) {
         string width = child.GetText("@width");
         if (width.EndsWith("%")) {
           width = width.Replace("%", "");
           child.SetAttribute("cx", (child.ParentNode.GetInt("@cx") * Misc.StringToInt(width) / 100).ToString());
         }
-        SizeControlCX3(child);
+        SizePercentageWidths(child);
       }
     }
 
-    protected void PositionControls2(Node node) {
+    protected void PositionControls(Node node) {
       int left = 0, top = 0;
       // Children of a group start one unit in and two down to clear its border and caption.
       if (node.Name == "group") {
@@ -224,7 +223,7 @@ namespace NorteTo.UI {
         Node child = nodes[i];
         child.SetAttribute("x", left.ToString());
         child.SetAttribute("y", top.ToString());
-        PositionControls2(child);
+        PositionControls(child);
         switch (child.Name) {
           case "col":
             left += child.GetInt("@cx");
@@ -266,10 +265,10 @@ namespace NorteTo.UI {
       // heights, and positions last once all sizes are known.
       SizeFields(form);
       SizeControlCX(form);
-      SizeControlCX2(form);
-      SizeControlCX3(form);
+      EqualizeChildSizes(form);
+      SizePercentageWidths(form);
       SizeControlCY(form);
-      PositionControls2(form);
+      PositionControls(form);
 
       // Any page element turns the form into tabs; otherwise the controls go straight onto this
       // control.
@@ -383,10 +382,10 @@ namespace NorteTo.UI {
                     combobox.Visible = true;
                     combobox.Enabled = enabled;
                     foreach (Node item in child.SelectNodes("option")) {
-                      int j2 = combobox.Items.Add(new ComboItem(item.GetText("@title"), item.GetText("@value")));
+                      int index = combobox.Items.Add(new ComboItem(item.GetText("@title"), item.GetText("@value")));
                       // Selects the option whose value equals the stored text; when none match
                       // nothing is selected and RetrieveData stores an empty value.
-                      if (item.GetText("@value") == text) combobox.SelectedIndex = j2;
+                      if (item.GetText("@value") == text) combobox.SelectedIndex = index;
                     }
                     combobox.Location = new System.Drawing.Point((x + lcx) * fx, y * fy);
                     combobox.Size = new System.Drawing.Size((cx - lcx) * fx, cy * fy);

@@ -279,12 +279,12 @@ namespace NorteTo.UI
                 btnSynchronise.Text = "Synchroniseren";
                 EnableAll();
                 progressBar1.Value = 0;
-                int iid = listboxFeedback.Items.Add(AbortAbort ? "Synchronisatie afgebroken" : "Gereed");
+                int iid = listboxFeedback.Items.Add(AbortRequested ? "Synchronisatie afgebroken" : "Gereed");
                 listboxFeedback.SelectedIndex = iid;
                 listboxFeedback.Refresh();
                 UpdateSyncInfo();
                 Synchronising = false;
-                AbortAbort = false;
+                AbortRequested = false;
             }
         }
 
@@ -292,8 +292,8 @@ namespace NorteTo.UI
         /// Abort() exposes this flag. Synchronise_Click sets it while a run is active, and Done
         /// clears it.
         /// </summary>
-        protected bool AbortAbort = true;
-        public bool Abort() { return AbortAbort; }
+        protected bool AbortRequested = true;
+        public bool Abort() { return AbortRequested; }
 
         private void Synchronise_Click(object sender, EventArgs e) {
 
@@ -301,13 +301,13 @@ namespace NorteTo.UI
             // Done.
             if (Synchronising) {
                 btnSynchronise.Text = "Bezig met afbreken...";
-                AbortAbort = true;
+                AbortRequested = true;
                 return;
             }
             // Both flags are set before the thread starts, so a quick second click is treated as
             // an abort request.
             Synchronising = true;
-            AbortAbort = false;
+            AbortRequested = false;
 
             listboxFeedback.Items.Clear();
             DisableAll();
@@ -343,7 +343,7 @@ namespace NorteTo.UI
         /// tasks, then starts through the normal click path. Checks on nodes that were not built
         /// are ignored.
         /// </summary>
-        private void button1_Click(object sender, EventArgs e)
+        private void btn_SynchOrdersCustomers_Click(object sender, EventArgs e)
         {
             SetAllSyncTreeviewCheckboxes(false);
             SetSyncTreeviewCheckbox("chkSyncBO", true);
@@ -894,7 +894,7 @@ namespace NorteTo.UI
             this.btn_SynchOrdersCustomers.TabIndex = 6;
             this.btn_SynchOrdersCustomers.Text = "Orders/klanten";
             this.btn_SynchOrdersCustomers.UseVisualStyleBackColor = true;
-            this.btn_SynchOrdersCustomers.Click += new System.EventHandler(this.button1_Click);
+            this.btn_SynchOrdersCustomers.Click += new System.EventHandler(this.btn_SynchOrdersCustomers_Click);
             // 
             // treeView1
             // 

@@ -632,7 +632,7 @@ window.RetrieveData();
 		/// Flags every record in the table dirty; for articles, artclusters and webgroups it also
 		/// queues a clear of the related link table and flags it dirty.
 		/// </summary>
-		private void volledigeToolStripMenuItem_Click(object sender, EventArgs e)
+		private void synchroniseerTabelVolledigOpnieuwToolStripMenuItem_Click(object sender, EventArgs e)
 		{
 			if (MessageBox.Show("Tabel opnieuw synchroniseren?\r\n\r\nDit is veilig, hij doet niet langer een ClearShop!",
 				"Bevestig aub", MessageBoxButtons.YesNo) == System.Windows.Forms.DialogResult.Yes)
@@ -662,7 +662,7 @@ window.RetrieveData();
 			NewRecord();
 		}
 
-		private void markeerAlleRecordsAlsViesToolStripMenuItem_Click(object sender, EventArgs e)
+		private void synchroniseerGemarkeerdeRecordsToolStripMenuItem_Click(object sender, EventArgs e)
 		{
 			MakeDirtyRecords();
 		}
@@ -768,8 +768,8 @@ window.RetrieveData();
 		private ToolStripMenuItem verwijderRecordToolStripMenuItem;
 		private ToolStripMenuItem nieuwRecordToolStripMenuItem;
 		private ToolStripMenuItem synchronisatieToolStripMenuItem;
-		private ToolStripMenuItem markeerAlleRecordsAlsViesToolStripMenuItem;
-		private ToolStripMenuItem volledigeToolStripMenuItem;
+		private ToolStripMenuItem synchroniseerGemarkeerdeRecordsToolStripMenuItem;
+		private ToolStripMenuItem synchroniseerTabelVolledigOpnieuwToolStripMenuItem;
 		private TextBox txtFilter;
 
 		protected override void Dispose(bool disposing)
@@ -790,8 +790,8 @@ window.RetrieveData();
 			this.verwijderRecordToolStripMenuItem = new ToolStripMenuItem();
 			this.nieuwRecordToolStripMenuItem = new ToolStripMenuItem();
 			this.synchronisatieToolStripMenuItem = new ToolStripMenuItem();
-			this.markeerAlleRecordsAlsViesToolStripMenuItem = new ToolStripMenuItem();
-			this.volledigeToolStripMenuItem = new ToolStripMenuItem();
+			this.synchroniseerGemarkeerdeRecordsToolStripMenuItem = new ToolStripMenuItem();
+			this.synchroniseerTabelVolledigOpnieuwToolStripMenuItem = new ToolStripMenuItem();
 			this.tableGrid1 = new TableGrid();
 			this.txtFilter = new TextBox();
 			this.menuStrip1.SuspendLayout();
@@ -855,25 +855,25 @@ window.RetrieveData();
 			// synchronisatieToolStripMenuItem
 			// 
 			this.synchronisatieToolStripMenuItem.DropDownItems.AddRange(new ToolStripItem[] {
-				this.markeerAlleRecordsAlsViesToolStripMenuItem,
-				this.volledigeToolStripMenuItem});
+				this.synchroniseerGemarkeerdeRecordsToolStripMenuItem,
+				this.synchroniseerTabelVolledigOpnieuwToolStripMenuItem});
 			this.synchronisatieToolStripMenuItem.Name = "synchronisatieToolStripMenuItem";
 			this.synchronisatieToolStripMenuItem.Size = new Size(100, 20);
 			this.synchronisatieToolStripMenuItem.Text = "Synchroniseren";
 			// 
-			// markeerAlleRecordsAlsViesToolStripMenuItem
+			// synchroniseerGemarkeerdeRecordsToolStripMenuItem
 			// 
-			this.markeerAlleRecordsAlsViesToolStripMenuItem.Name = "markeerAlleRecordsAlsViesToolStripMenuItem";
-			this.markeerAlleRecordsAlsViesToolStripMenuItem.Size = new Size(280, 22);
-			this.markeerAlleRecordsAlsViesToolStripMenuItem.Text = "Synchroniseer gemarkeerde records";
-			this.markeerAlleRecordsAlsViesToolStripMenuItem.Click += new EventHandler(this.markeerAlleRecordsAlsViesToolStripMenuItem_Click);
+			this.synchroniseerGemarkeerdeRecordsToolStripMenuItem.Name = "synchroniseerGemarkeerdeRecordsToolStripMenuItem";
+			this.synchroniseerGemarkeerdeRecordsToolStripMenuItem.Size = new Size(280, 22);
+			this.synchroniseerGemarkeerdeRecordsToolStripMenuItem.Text = "Synchroniseer gemarkeerde records";
+			this.synchroniseerGemarkeerdeRecordsToolStripMenuItem.Click += new EventHandler(this.synchroniseerGemarkeerdeRecordsToolStripMenuItem_Click);
 			// 
-			// volledigeToolStripMenuItem
+			// synchroniseerTabelVolledigOpnieuwToolStripMenuItem
 			// 
-			this.volledigeToolStripMenuItem.Name = "volledigeToolStripMenuItem";
-			this.volledigeToolStripMenuItem.Size = new Size(280, 22);
-			this.volledigeToolStripMenuItem.Text = "Tabel volledig opnieuw synchroniseren";
-			this.volledigeToolStripMenuItem.Click += new EventHandler(this.volledigeToolStripMenuItem_Click);
+			this.synchroniseerTabelVolledigOpnieuwToolStripMenuItem.Name = "synchroniseerTabelVolledigOpnieuwToolStripMenuItem";
+			this.synchroniseerTabelVolledigOpnieuwToolStripMenuItem.Size = new Size(280, 22);
+			this.synchroniseerTabelVolledigOpnieuwToolStripMenuItem.Text = "Tabel volledig opnieuw synchroniseren";
+			this.synchroniseerTabelVolledigOpnieuwToolStripMenuItem.Click += new EventHandler(this.synchroniseerTabelVolledigOpnieuwToolStripMenuItem_Click);
 			// 
 			// tableGrid1
 			// 

@@ -153,10 +153,9 @@ namespace NorteTo.UI.EditTables
         protected override MelriNor.Xml.Node PreprocessEditgridXml(int iid, MelriNor.Xml.Node def)
         {
             // Onderstaande code voert props in als edit elementen
-            Node xml = def;
 
-            Node page = xml.SelectSingleNode("edit").AppendChild("page");
-            Node vals = xml.SelectSingleNode("fields");
+            Node page = def.SelectSingleNode("edit").AppendChild("page");
+            Node vals = def.SelectSingleNode("fields");
             page.SetAttribute("title", "Eigenschappen");
             Node coldef = null;
 
@@ -225,7 +224,7 @@ namespace NorteTo.UI.EditTables
             }
             Database.Close(dr);
             this.shop.db.CloseConnection();
-            return xml;
+            return def;
         }
 		
 		/// <summary>
@@ -238,8 +237,7 @@ namespace NorteTo.UI.EditTables
             Objects.Database.FieldValueCollection fvc = this.shop.db.GetRecordFVC("articles", "cboid", "iid=?", iid);
             // remove all active prop values
             this.shop.db.QueryScalar("DELETE FROM props_artxval WHERE cartid=?", fvc["cboid"]);
-            Node xml = def;
-            foreach (Node nd in xml.SelectNodes("edit//field[@property='true']"))
+            foreach (Node nd in def.SelectNodes("edit//field[@property='true']"))
             {
                 // Skips the "prop_" prefix (5 characters) to get the property iid.
                 int id = Misc.StringToInt(nd.GetText("@name").Substring(5));

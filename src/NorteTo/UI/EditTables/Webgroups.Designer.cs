@@ -8,7 +8,7 @@ namespace NorteTo.UI.EditTables
     {
 
         private System.ComponentModel.IContainer components;
-        private MyTreeView treeView1;
+        private RightClickTreeView treeView1;
         private Button btnClose;
         private Button btnMoveUp;
         private Button btnMoveDown;
@@ -37,7 +37,7 @@ namespace NorteTo.UI.EditTables
             this.synchroniseerGemarkeerdeRecordsToolStripMenuItem = new ToolStripMenuItem();
             this.synchroniseerTabelVolledigOpnieuwToolStripMenuItem = new ToolStripMenuItem();
             this.synchroniseerArtikelkoppelingenVolledigOpnieuwToolStripMenuItem = new ToolStripMenuItem();
-            this.treeView1 = new NorteTo.UI.EditTables.MyTreeView();
+            this.treeView1 = new NorteTo.UI.EditTables.RightClickTreeView();
 
             this.menuStrip1.SuspendLayout();
             this.SuspendLayout();

@@ -47,7 +47,7 @@ namespace NorteTo.UI.EditTables
             }
             InitializeComponent();
             Icon = new System.Drawing.Icon(Application.Instance.GetType(), "Application.ico");
-            treeView1.OnItemRightClick += new MyTreeView.RightClickEventHandler(treeView1_OnItemRightClick);
+            treeView1.OnItemRightClick += new RightClickTreeView.RightClickEventHandler(treeView1_OnItemRightClick);
             this.shop = shop;
             Initialized = true;
         }
@@ -123,7 +123,7 @@ namespace NorteTo.UI.EditTables
             Close();
         }
 
-        void treeView1_OnItemRightClick(object sender, MyTreeView.MyEventArgs e)
+        void treeView1_OnItemRightClick(object sender, RightClickTreeView.RightClickEventArgs e)
         {
             ContextMenu cm = new ContextMenu();
             cm.MenuItems.Add(new MenuItem("Bewerken", Event_Bewerken));
@@ -370,9 +370,9 @@ namespace NorteTo.UI.EditTables
                 // and every one of them is soft-deleted and flagged for sync. Groups that are not
                 // loaded in the tree are not touched.
                 List<int> wgList = GetWebgroupTreeIdList(cmNode);
-                for (int wxx = 0; wxx < wgList.Count; wxx++)
+                for (int i = 0; i < wgList.Count; i++)
                 {
-                    shop.db.QueryScalar("UPDATE webgroups SET ldirty=.T.,ldeleted=.T. WHERE iid=?", wgList[wxx]);
+                    shop.db.QueryScalar("UPDATE webgroups SET ldirty=.T.,ldeleted=.T. WHERE iid=?", wgList[i]);
                 }
                 cmNode.Remove();
             }
@@ -391,8 +391,8 @@ namespace NorteTo.UI.EditTables
             // at the same time can get the same id.
             int id = Math.Max(shop.db.GetValueInt("webgroups", "MAX(iid)", "1=1"), 0) + 1;
 
-            DataReader tableDese = this.shop.db.Query("SELECT * FROM webgroups WHERE 0=1");
-            foreach (string field in tableDese.FieldName)
+            DataReader columns = this.shop.db.Query("SELECT * FROM webgroups WHERE 0=1");
+            foreach (string field in columns.FieldName)
             {
                 // Every column starts as an empty string so that the insert covers the full column
                 // set; the typed values are filled in after the dialog closes.
@@ -428,10 +428,10 @@ namespace NorteTo.UI.EditTables
                 tn.Tag = new WgItem(id, cdesc);
                 this.cmNode.Nodes.Add(tn);
 
-                foreach (string field in tableDese.FieldName)
+                foreach (string field in columns.FieldName)
                 {
                     string val = er.TableDef.GetText("edit//field[@name='" + field + "']/@value");
-                    switch (tableDese.FieldType[field].ToString())
+                    switch (columns.FieldType[field].ToString())
                     {
                         case "System.Int32":
                             fieldValues[field] = Misc.StringToInt(val);
@@ -470,7 +470,7 @@ namespace NorteTo.UI.EditTables
                     shop.db.Insert("webgroups", fieldValues);
                 }
             }
-            tableDese.Close();
+            columns.Close();
         }
 
         void Event_ArticlesInWebgroup(object sender, EventArgs e)
@@ -642,7 +642,7 @@ namespace NorteTo.UI.EditTables
         }
     }
 
-    public class MyTreeView : System.Windows.Forms.TreeView
+    public class RightClickTreeView : System.Windows.Forms.TreeView
     {
         /// <summary>
         /// A right-click on a node raises OnItemRightClick instead of the base handling, so the
@@ -663,7 +663,7 @@ namespace NorteTo.UI.EditTables
             else { base.OnMouseDown(e); }
         }
 
-        public class MyEventArgs : EventArgs
+        public class RightClickEventArgs : EventArgs
         {
             public TreeNode node;
             public int X, Y;
@@ -675,12 +675,12 @@ namespace NorteTo.UI.EditTables
         public event RightClickEventHandler OnItemRightClick;
         protected void RaiseItemRightClick(TreeNode n, int x, int y)
         {
-            MyEventArgs e = new MyEventArgs();
+            RightClickEventArgs e = new RightClickEventArgs();
             e.node = n;
             e.X = x; e.Y = y;
             if (OnItemRightClick != null) { OnItemRightClick(this, e); }
         }
 
-        public delegate void RightClickEventHandler(object sender, MyTreeView.MyEventArgs e);
+        public delegate void RightClickEventHandler(object sender, RightClickTreeView.RightClickEventArgs e);
     }
 }
