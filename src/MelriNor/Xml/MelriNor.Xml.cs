@@ -1000,18 +1000,18 @@ namespace MelriNor.Xml
                 if (k.NodeType != XmlNodeType.Text)
                     ancestors = k.Name;
 
-                Node kk = k;
-                while (kk.ParentNode != null)
+                Node current = k;
+                while (current.ParentNode != null)
                 {
-                    kk = kk.ParentNode;
+                    current = current.ParentNode;
                     // Stops at n so the paths are relative to n and exclude its own name.
-                    if (kk.Equals(n))
+                    if (current.Equals(n))
                         break;
-                    ancestors = kk.Name + "/" + ancestors;
+                    ancestors = current.Name + "/" + ancestors;
                 }
-                kk = this.CreatePath(ancestors);
+                current = this.CreatePath(ancestors);
                 if (k.NodeType == XmlNodeType.Text)
-                    kk.InnerText = k.Value;
+                    current.InnerText = k.Value;
             }
         }
 
@@ -1215,7 +1215,7 @@ namespace MelriNor.Xml
         /// <summary>
         /// A null value produces no element at all, while TaggedXmlValue produces an empty element.
         /// </summary>
-        public static string TaggedXmlValue2(string tag, object value)
+        public static string OptionalTaggedXmlValue(string tag, object value)
         {
             if (value != null)
                 return TaggedXmlValue(tag, value, true);

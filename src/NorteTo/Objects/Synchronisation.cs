@@ -220,13 +220,13 @@ namespace NorteTo.Objects
 				String sData = "<shopdata>\r\n" + this.GetIdentification();
 
 				sData += "\r\n<norteto>\r\n";
-				sData += MelriNor.Xml.Utils.TaggedXmlValue2("datetime", DateTime.Now.ToString("s")) + "\r\n";
-				sData += MelriNor.Xml.Utils.TaggedXmlValue2("version", typeof(MainForm).Assembly.GetName().Version.ToString()) + "\r\n";
-				sData += MelriNor.Xml.Utils.TaggedXmlValue2("guid", shop.serversettings.Guid) + "\r\n";
-				sData += MelriNor.Xml.Utils.TaggedXmlValue2("server", shop.serversettings.Server) + "\r\n";
-				sData += MelriNor.Xml.Utils.TaggedXmlValue2("syncsettings", this.shop.syncsettings.FlagsToString()) + "\r\n";
-				sData += MelriNor.Xml.Utils.TaggedXmlValue2("totalfiles", files.Length.ToString()) + "\r\n";
-				sData += MelriNor.Xml.Utils.TaggedXmlValue2("totalbytes", totalBytes.ToString()) + "\r\n";
+				sData += MelriNor.Xml.Utils.OptionalTaggedXmlValue("datetime", DateTime.Now.ToString("s")) + "\r\n";
+				sData += MelriNor.Xml.Utils.OptionalTaggedXmlValue("version", typeof(MainForm).Assembly.GetName().Version.ToString()) + "\r\n";
+				sData += MelriNor.Xml.Utils.OptionalTaggedXmlValue("guid", shop.serversettings.Guid) + "\r\n";
+				sData += MelriNor.Xml.Utils.OptionalTaggedXmlValue("server", shop.serversettings.Server) + "\r\n";
+				sData += MelriNor.Xml.Utils.OptionalTaggedXmlValue("syncsettings", this.shop.syncsettings.FlagsToString()) + "\r\n";
+				sData += MelriNor.Xml.Utils.OptionalTaggedXmlValue("totalfiles", files.Length.ToString()) + "\r\n";
+				sData += MelriNor.Xml.Utils.OptionalTaggedXmlValue("totalbytes", totalBytes.ToString()) + "\r\n";
 
 				sData += "<shop>\r\n";
 				sData += MelriNor.Xml.Utils.TaggedXmlValue("name", shop.Name) + "\r\n";

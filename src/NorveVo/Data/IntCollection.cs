@@ -160,8 +160,8 @@ namespace NorveVo.Data {
         public void Sort() {
             _list.Sort();
         }
-        public void Sort(Comparison<int> comparision) {
-            _list.Sort(comparision);
+        public void Sort(Comparison<int> comparison) {
+            _list.Sort(comparison);
         }
         public void Sort(IComparer<int> comparer) {
             _list.Sort(comparer);

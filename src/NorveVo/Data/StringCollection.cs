@@ -179,8 +179,8 @@ namespace NorveVo.Data {
     public void Sort() {
       _list.Sort();
     }
-    public void Sort(Comparison<string> comparision) {
-      _list.Sort(comparision);
+    public void Sort(Comparison<string> comparison) {
+      _list.Sort(comparison);
     }
     public void Sort(IComparer<string> comparer) {
       _list.Sort(comparer);

@@ -24,7 +24,7 @@ namespace NorveVo.Log
         }
 
         /// <summary>
-        /// Constructor div the filename
+        /// Constructor with the filename
         /// </summary>
         /// <param name="fileName">The name of the Log file</param>
         public Log(string fileName)
@@ -35,7 +35,7 @@ namespace NorveVo.Log
         public int debugMode = 1;
 
         /// <summary>
-        /// Constructor div the filename
+        /// Constructor with the filename
         /// </summary>
         /// <param name="fileName">The name of the Log file</param>
         public Log(string fileName, int debugMode)
@@ -135,15 +135,15 @@ namespace NorveVo.Log
             : this(name, path, 1)
         { }
 
-        private static string GenerateFileName(string p, string n)
+        private static string GenerateFileName(string folder, string name)
         {
-            DirectoryInfo d = new DirectoryInfo(p);
+            DirectoryInfo d = new DirectoryInfo(folder);
             if (!d.Exists)
                 return "";
             // Builds "path\name_yyMMdd.log" with a two-digit year. A missing folder returns "",
             // which disables writing.
-            return p + (p.EndsWith("\\", StringComparison.OrdinalIgnoreCase) ? "" : "\\") +
-                n + "_" + (DateTime.Now.Year - 2000).ToString("d2") +
+            return folder + (folder.EndsWith("\\", StringComparison.OrdinalIgnoreCase) ? "" : "\\") +
+                name + "_" + (DateTime.Now.Year - 2000).ToString("d2") +
                 DateTime.Now.Month.ToString("d2") + DateTime.Now.Day.ToString("d2") + ".log";
         }
 
